@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses only the base panel behaviour from UIHubInfo.
+/// </summary>
+public class UIHubAboutInfo : UIHubInfo
+{
+}
