@@ -131,7 +131,7 @@ namespace Android.Bluetooth
                     {
                         while (ite.Call<bool>("hasNext"))
                         {
-                            using (AndroidJavaObject bouncer = ite.Call<AndroidJavaObject>("next"))
+                            AndroidJavaObject bouncer = ite.Call<AndroidJavaObject>("next");
                             {
                                 deviceList.Add(new BluetoothDevice(bouncer));
                             }

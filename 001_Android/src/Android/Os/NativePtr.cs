@@ -103,6 +103,7 @@ namespace Android.Os
             // runnable.
             m_Handler.Call<bool>("post", new AndroidJavaRunnable(m_DelRunnable.Invoke));
             m_IsLooping = false;
+            m_IsRunning = true;
         }
         public virtual void Start2()
         {
@@ -114,6 +115,7 @@ namespace Android.Os
             // Requires the Java-runnable constructor; posts that object itself.
             m_Handler.Call<bool>("post", m_ObjRunnable);
             m_IsLooping = false;
+            m_IsRunning = true;
         }
         public virtual void StartLoop()
         {
@@ -125,6 +127,7 @@ namespace Android.Os
             m_Handler = new UnityEngine.AndroidJavaObject("android.unity.SafeLoopHandler", m_Thread.Call<UnityEngine.AndroidJavaObject>("getLooper"));
             m_Handler.Call<bool>("post", new AndroidJavaRunnable(m_DelRunnable.Invoke));
             m_IsLooping = true;
+            m_IsRunning = true;
         }
         public virtual void Abort()
         {
@@ -146,6 +149,7 @@ namespace Android.Os
             m_Thread.Call("quitSafely");
             AndroidPtr.Free(ref m_Thread);
             AndroidPtr.Free(ref m_Handler);
+            m_IsRunning = false;
         }
     }
 }
