@@ -64,7 +64,7 @@ public class CCombat
 		{
 			CStat stat = StatElement.GetStat(otherStats[i].GetType());
 
-			if (stat==null && otherStats[i].Proto.Operator==eCStatOp.Set)
+			if (stat==null && otherStats[i].Proto.Operator==eStatApplyOperator.Set)
 			{
 				CStat realstat = otherStats[i].Proto.Create(null);
 				StatElement.Stats.Add(realstat);

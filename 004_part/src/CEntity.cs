@@ -959,6 +959,9 @@ public class CEntity : ISimTargeter, ISimTargetable, ICombatParticipant, ICondit
     return TeamID;
   }
 
+  public string GetName() { return GetProto().Name; }
+  public bool AllEnemiesDefeated() { return CGame.Instance.CurrentMap != null && CGame.Instance.CurrentMap.AllEnemiesDefeated(); }
+
   /// <summary>
   /// Assumes the entity has a range stat; the cached stat is dereferenced without a null check.
   /// </summary>

@@ -744,6 +744,9 @@ public class CMap : IConditionQuery
         return Proto.Waves.Count - mCurrentWaveIndex - 1;
     }
 
+    public string GetName() { return Proto.Name; }
+    public int GetTeamID() { return CGame.Instance.Player.GetTeamID(); }
+
     public bool IsFlagSet(eMapFlag flag)
     {
         return Proto.MapFlags.Contains(flag);

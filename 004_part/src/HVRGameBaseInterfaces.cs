@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System;
-using HVR;
+using GALBENIX;
 using UnityEngine;
 
 #region Progression

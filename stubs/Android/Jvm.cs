@@ -200,7 +200,7 @@ namespace JavaSide
 
         public static object[] ToJava(object[] args)
         {
-            return args == null ? new object[0] : Array.ConvertAll(args, ToJava);
+            return args == null ? new object[] { null } : Array.ConvertAll(args, ToJava);
         }
 
         /// <summary>A Java value as C# gets it: strings and primitives as they are, arrays copied, objects wrapped.</summary>

@@ -103,7 +103,7 @@ namespace UnityEngine
         public bool isDone { get { return true; } }
         public string error { get; }
         public byte[] bytes { get; }
-        public string text { get { return bytes == null ? "" : new StreamReader(new MemoryStream(bytes), Encoding.UTF8, true).ReadToEnd(); } }
+        public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
         public WWW(string url)
         {
             try

@@ -102,6 +102,7 @@ namespace UnityEngine
             pendingScene = null; pendingOp = null; suspend = 0; buildingAsset = 0;
             QuitRequested = false; FrameTime = 1f / 60f;
             Time.Reset(); Input.Reset(); Application.Reset(); Physics.Reset();
+            Screen.width = 1920; Screen.height = 1080; Screen.lockCursor = false; Cursor.visible = true; LightmapSettings.lightProbes = null;
         }
 
         // ---- scenes

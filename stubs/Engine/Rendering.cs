@@ -27,6 +27,7 @@ namespace UnityEngine
         {
             var t = transform;
             var l = Quaternion.Inverse(t.rotation) * (position - t.position);
+            if (Math.Abs(l.z) < 1e-6f) return Vector3.zero;
             float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * l.z, w = h * aspect;
             return new Vector3((l.x / w + 1f) * 0.5f * pixelWidth, (l.y / h + 1f) * 0.5f * pixelHeight, l.z);
         }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (p is null) p = null;
             if (ReferenceEquals(p, par)) return;
             Vector3 wp = position, sc = lossyScale;
             Quaternion wr = rotation;
@@ -30,8 +29,7 @@ namespace UnityEngine
             {
                 position = wp;
                 rotation = wr;
-                var ps = p is null ? Vector3.one : p.lossyScale;
-                ls = new Vector3(Div(sc.x, ps.x), Div(sc.y, ps.y), Div(sc.z, ps.z));
+                ls = Div(sc, p is null ? Vector3.one : p.lossyScale);
             }
             Changed();
             if (was != go.activeInHierarchy) EngineHost.ActiveChanged(go, !was);

@@ -1,3 +1,4 @@
+using HVRLogCore = GALBENIX.EVDELIALogCore;
 using UnityEngine;
 using System.Collections.Generic;
 
