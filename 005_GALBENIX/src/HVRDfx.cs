@@ -24,8 +24,8 @@ public class HVRDfx : MonoBehaviour
     /// Update does the scene work on the main thread, then clears the flag to release the waiting
     /// caller.
     /// </summary>
-    private static bool getAll = false;
-    private static bool getHit = false;
+    private static volatile bool getAll = false;
+    private static volatile bool getHit = false;
     private static Camera leftCamera = null;
     private static Camera rightCamera = null;
     private static Camera singleCamera = null;
