@@ -1,0 +1,250 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The rules the game's jobs rest on: currency, upgrades, combat, conditions, medals and saves.</summary>
+[Collection("Engine")]
+public class GameRulesTests
+{
+    static CCostCurrencyProto Cost(params uint[] amounts)
+    {
+        return new CCostCurrencyProto { Currencies = amounts.Select(a => new CCurrency(eCurrencyType.Credits, a)).ToList() };
+    }
+
+    static uint Credits(CPlayer player) { return player.GetCurrency(eCurrencyType.Credits).Amount; }
+
+    static void Settings() { new GameObject("settings", typeof(GameSettings)); }
+
+    static void Hud() { new GameObject("hud", typeof(UIHUDController)); }
+
+    [Fact]
+    public void Costs_are_paid_all_or_nothing_and_refunds_add_back()
+    {
+        CPlayer player = GameData.Start();
+        player.AddCurrencyAmount(new CCurrency(eCurrencyType.Credits, 100));
+
+        Assert.False(player.SpendCost(Cost(60, 150)));
+        Assert.Equal(100u, Credits(player));
+        Assert.True(player.SpendCost(Cost(60)));
+        Assert.False(player.SpendCost(Cost(60)));
+        Assert.Equal(40u, Credits(player));
+        player.AddCost(Cost(60));
+        Assert.Equal(100u, Credits(player));
+    }
+
+    [Fact]
+    public void Tower_upgrades_are_paid_raise_its_stats_by_level_and_add_half_to_its_sell_value()
+    {
+        CPlayer player = GameData.Start();
+        player.AddCurrencyAmount(new CCurrency(eCurrencyType.Credits, 120));
+        CUnit tower = GameData.Unit("BulletTower");   // costs 100; power 4, range 6
+        Assert.Equal(50u, tower.GetUpgradeCostAmount());
+        Assert.Equal(50u, tower.GetSellCostAmount());
+
+        Assert.True(tower.Upgrade());                   // level 2: power x1.5, range +0.1
+        Assert.Equal(70u, Credits(player));
+        Assert.Equal(6f, tower.StatElement.GetStatValue<CStatPower>(), 4);
+        Assert.Equal(6.6f, tower.StatElement.GetStatValue<CStatRange>(), 4);
+        Assert.Equal(75u, tower.GetSellCostAmount());
+        Assert.False(tower.Upgrade());                  // 100 more is not affordable
+        Assert.Equal(70u, Credits(player));
+
+        player.AddCurrencyAmount(new CCurrency(eCurrencyType.Credits, 100));
+        Assert.True(tower.Upgrade());                   // level 3 replaces level 2: power x2, range +0.25
+        Assert.Equal(8f, tower.StatElement.GetStatValue<CStatPower>(), 4);
+        Assert.Equal(7.5f, tower.StatElement.GetStatValue<CStatRange>(), 4);
+        Assert.Equal(125u, tower.GetSellCostAmount());
+        Assert.Equal(0u, tower.GetUpgradeCostAmount());
+        Assert.False(tower.Upgrade());
+        Assert.Equal(70u, Credits(player));
+    }
+
+    [Fact]
+    public void Armour_cuts_damage_and_armour_piercing_scales_the_armour_down()
+    {
+        GameData.Start();
+        Settings();
+        CUnit truck = GameData.Unit("VehicleArmored");   // health 50, armour 0.5
+        new CCombat(GameData.Unit("BulletTower")).Apply(truck);
+        Assert.Equal(48f, truck.GetHealth(), 4);         // 4 x (1 - 0.5)
+
+        CCombat beam = new CCombat(GameData.Unit("RailgunTower"));
+        beam.CombineStats(CGame.GameDB.GetProto<CAbilityProto>("RailgunTowerBeam").StatElementProto.Create(null) as CStatElement);
+        beam.Apply(truck);
+        Assert.Equal(36.75f, truck.GetHealth(), 4);      // 15 x (1 - 0.5 x (1 - 0.5))
+    }
+
+    [Fact]
+    public void Shields_each_absorb_a_whole_hit_before_health_is_touched()
+    {
+        GameData.Start();
+        Settings();
+        CUnit boss = GameData.Unit("VehicleBoss1");      // health 400, armour 0.3, 3 shields
+        boss.ChargeShieldsToFull();
+        List<(float health, float shields)> hits = new List<(float, float)>();
+        boss.EntityDamagedHandler += (combat, health, shields) => hits.Add((health, shields));
+        CCombat bullets = new CCombat(GameData.Unit("BulletTower"));
+
+        for (int i = 0; i < 4; i++)
+            bullets.Apply(boss);
+
+        Assert.Equal(new[] { (0f, 1f), (0f, 1f), (0f, 1f) }, hits.Take(3));
+        Assert.Equal(0f, boss.StatElement.GetStatValue<CStatShields>());
+        Assert.Equal(397.2f, boss.GetHealth(), 4);       // the fourth hit: 4 x (1 - 0.3)
+    }
+
+    [Fact]
+    public void Zero_health_kills_once_and_drops_loot_but_the_immortal_player_lives_on()
+    {
+        CPlayer player = GameData.Start();
+        Settings();
+        GameData.Prefabs("Prefabs/FX/FX vehicle explosion", "Prefabs/FX/FX loot");
+        FlyoutManager flyouts = new GameObject("flyouts").AddComponent<FlyoutManager>();
+        flyouts.CurrencyFlyoutPrefab = flyouts.CloseCallBonusFlyoutPrefab = new GameObject("flyout");
+        CUnit truck = GameData.Unit("VehicleArmored");   // loot: 20 credits
+        int deaths = 0;
+        truck.DiedHandler += entity => deaths++;
+        CCombat blast = new CCombat(GameData.Unit("RailgunTower"));
+        blast.StatElement.GetStat<CStatPower>().SetValue(1000f, false);
+
+        blast.Apply(truck);
+        blast.Apply(truck);
+        blast.Apply(player);
+
+        Assert.True(truck.Dead);
+        Assert.Equal(1, deaths);
+        Assert.Equal(0f, truck.GetHealth());
+        Assert.Equal(20u, Credits(player));
+        Assert.Equal(0f, player.GetHealth());
+        Assert.False(player.Dead);
+    }
+
+    class Subject : IConditionQuery
+    {
+        public int Team;
+        public bool Defeated;
+        public int GetTeamID() { return Team; }
+        public string GetName() { return "subject"; }
+        public bool AllEnemiesDefeated() { return Defeated; }
+    }
+
+    [Fact]
+    public void Conditions_pass_or_invert_their_query_and_fail_without_a_subject()
+    {
+        CPlayer player = GameData.Start();
+        CConditionProto defeated = new CConditionAllEnemiesDefeatedProto();
+        CConditionProto notDefeated = new CConditionAllEnemiesDefeatedProto { CompareType = eConditionCompareType.NotEqual };
+        Assert.True(defeated.IsSatisfied(new Subject { Defeated = true }));
+        Assert.True(notDefeated.IsSatisfied(new Subject()));
+        Assert.False(notDefeated.IsSatisfied(null));
+
+        CConditionProto allied = new CConditionAlliedProto();
+        CConditionProto hostile = new CConditionAlliedProto { CompareType = eConditionCompareType.NotEqual };
+        Assert.True(allied.IsSatisfied(player, new Subject { Team = 0 }));
+        Assert.True(hostile.IsSatisfied(player, new Subject { Team = 1 }));
+        Assert.False(hostile.IsSatisfied(player, null));
+
+        CConditionProto died = new CConditionPlayerDiedProto();
+        Assert.False(died.IsSatisfied(null));
+        player.AdjustHealth(-player.GetMaxHealth());
+        Assert.True(died.IsSatisfied(null));
+    }
+
+    [Fact]
+    public void The_tightest_medal_threshold_wins_whatever_the_list_order()
+    {
+        GameData.Start();
+        CProgressionElementProto medals = CGame.GameDB.GetProto<CEntityProto>("Player").ProgressionElementProto;
+        medals.MedalInfos.Reverse();                     // Bronze 19, Silver 5, Gold 0
+
+        Assert.Equal(eMedal.Gold, medals.GetMedalForHealthLost(0));
+        Assert.Equal(eMedal.Silver, medals.GetMedalForHealthLost(5));
+        Assert.Equal(eMedal.Bronze, medals.GetMedalForHealthLost(6));
+        Assert.Equal(eMedal.None, medals.GetMedalForHealthLost(20));
+    }
+
+    [Fact]
+    public void Winning_a_map_unlocks_the_next_and_medals_only_improve_until_the_last_map_wins_the_game()
+    {
+        CPlayer player = GameData.Start();
+        Hud();
+        CProgressionElement progress = player.ProgressionElement;
+        Assert.False(progress.IsMapUnlocked("Map2"));
+        Assert.Equal("Map1", progress.GetHighestUnlockedMapName());
+        CMap map1 = new CMap(CGame.GameDB.GetProto<CMapProto>("Map1"), eMapMode.Normal);
+        map1.MapChangeStateHandler += player.OnMapStateChange;
+
+        player.AdjustHealth(-3f);
+        map1.SetState(eMapState.Won);
+
+        Assert.True(progress.IsMapUnlocked("Map2"));
+        Assert.Null(progress.GetHighestUnlockedMapName());
+        Assert.Equal(eMedal.Silver, progress.GetMedalForMapProtoName("Map1"));
+        Assert.False(progress.GrantMedal("Map1", 10f));
+        Assert.Equal(eMedal.Silver, progress.GetMedalForMapProtoName("Map1"));
+        Assert.True(progress.GrantMedal("Map1", 0f));
+        Assert.Equal(eMedal.Gold, progress.GetMedalForMapProtoName("Map1"));
+        Assert.False(progress.WonTheGame());
+        Assert.True(progress.GrantMedal("Map2", 19f));
+        Assert.True(progress.WonTheGame());
+    }
+
+    [Fact]
+    public void The_profile_saved_in_one_run_is_loaded_by_the_next_and_no_file_means_no_profile()
+    {
+        CPlayer player = GameData.Start();
+        string folder = Application.persistentDataPath;
+        Assert.Empty(Directory.GetFiles(folder));
+        Assert.False(player.ProgressionElement.IsMapUnlocked("Map2"));
+        player.ProgressionElement.UnlockMap("Map2");
+        player.ProgressionElement.SawGameWinPanel = true;
+        CGame.Instance.SaveProfile();
+
+        CProgressionElement loaded = GameData.Start(folder).ProgressionElement;
+        Assert.True(loaded.IsMapUnlocked("Map1"));
+        Assert.True(loaded.IsMapUnlocked("Map2"));
+        Assert.True(loaded.SawGameWinPanel);
+    }
+
+    /// <summary>A profile of the given version with one map, Map2: unlocked, Bronze, endless score 1234 (from version 3).</summary>
+    static string WriteProfile(int version)
+    {
+        string path = Path.Combine(Application.persistentDataPath, CGame.ProfileFileName);
+        using (ES2Writer writer = ES2Writer.Create(path))
+        {
+            writer.Write(version);
+            writer.Write(1);
+            writer.Write("Map2");
+            writer.Write("Map2");
+            writer.Write(true);
+            writer.Write(true);
+            writer.Write((int)eMedal.Bronze);
+            writer.Write(true);
+            if (version >= 3)
+                writer.Write(1234);
+            writer.Save();
+        }
+        return path;
+    }
+
+    [Fact]
+    public void Older_profiles_load_without_the_fields_their_version_lacks()
+    {
+        GameData.Start();
+        WriteProfile(2);
+        CPlayer player = GameData.Start(Application.persistentDataPath);
+        Assert.Equal(eMedal.Bronze, player.ProgressionElement.GetMedalForMapProtoName("Map2"));
+        Assert.Equal(0, player.ProgressionElement.GetMapProgress("Map2").HighestEndlessScore);
+
+        player.ProgressionElement.SawGameWinPanel = true;
+        using (ES2Reader reader = ES2Reader.Create(WriteProfile(3)))
+        {
+            Assert.Equal(3, reader.Read<int>());
+            player.Load(reader, 3);
+        }
+        Assert.Equal(1234, player.ProgressionElement.GetMapProgress("Map2").HighestEndlessScore);
+        Assert.True(player.ProgressionElement.SawGameWinPanel);
+    }
+}
