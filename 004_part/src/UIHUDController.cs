@@ -192,13 +192,14 @@ public class UIHUDController : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Also called from OnStartPressed before the continue button exists; then
-	/// mIntroContinueSelectable may be null or still hold an earlier selectable.
+	/// Also called from OnStartPressed, which may come before the continue button exists and so
+	/// before there is a handler to unhook.
 	/// </summary>
 	private bool OnIntroContinuePressed(Selectable selectable, string command)
 	{
 		// unhook
-		mIntroContinueSelectable.SelectableActivatedHandler -= OnIntroContinuePressed;
+		if (mIntroContinueSelectable != null)
+			mIntroContinueSelectable.SelectableActivatedHandler -= OnIntroContinuePressed;
 		
 		// show objects
 		for (var i = 0; i < MapIntroHideObjects.Length; i++)

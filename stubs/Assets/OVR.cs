@@ -1,6 +1,7 @@
-// Stand-in for the Oculus utilities: OVRScreenFade (an eye's screen fade) and OVRPlatformMenu (back-button handler).
+// Stand-in for the Oculus utilities: OVRScreenFade (an eye's screen fade) and OVRPlatformMenu (the back button's short press).
 using System;
 using System.Collections;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>An eye camera's fade to black; keeps the current fade alpha (0 clear, 1 black).</summary>
@@ -24,10 +25,32 @@ public class OVRScreenFade : MonoBehaviour
     }
 }
 
-/// <summary>What the platform does on a short press of the back button; the scene sets it.</summary>
+/// <summary>The platform's back-button handler. A short press of the back key (Escape, as the phone
+/// sends it) goes first to the scene's OnBackButtonShortPress() handlers; when none of them takes it
+/// (returns true), the platform does what shortPressHandler says: its quit confirmation, or a reset of
+/// the view's cursor. A long press is left to the platform.</summary>
 public class OVRPlatformMenu : MonoBehaviour
 {
     public enum eHandler { ShowConfirmQuit, ResetCursor }
 
     public eHandler shortPressHandler = eHandler.ShowConfirmQuit;
+
+    const float LongPressDelay = 0.75f;
+    float downTime = -1f;
+
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape)) downTime = Time.realtimeSinceStartup;
+        if (!Input.GetKeyUp(KeyCode.Escape) || downTime < 0f) return;
+        bool shortPress = Time.realtimeSinceStartup - downTime < LongPressDelay;
+        downTime = -1f;
+        if (!shortPress) return;
+        bool handled = false;
+        foreach (MonoBehaviour mb in FindObjectsOfType<MonoBehaviour>())
+        {
+            var m = mb.GetType().GetMethod("OnBackButtonShortPress", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            if (m != null && m.ReturnType == typeof(bool)) handled |= (bool)m.Invoke(mb, null);
+        }
+        if (!handled) Debug.Log(shortPressHandler == eHandler.ShowConfirmQuit ? "Platform UI: quit the app? (confirm quit)" : "Platform UI: cursor reset to the view centre");
+    }
 }
