@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using rds;
 
@@ -11,6 +12,9 @@ using rds;
 [XmlInclude(typeof(CRDSReward))]
 public class CRDSSerializableTable : RDSTable
 {
+    public List<RDSObject> Contents { get; set; } = new List<RDSObject>();
+
+    public override IEnumerable<IRDSObject> rdsContents { get { return Contents; } }
 }
 
 /// <summary>

@@ -25,12 +25,14 @@ namespace rds
         public bool Enabled { get; set; } = true;
     }
 
-    /// <summary>A table that drops Count entries from its Contents. A table inside a table drops its
-    /// own result in its place.</summary>
+    /// <summary>A table that drops Count entries from its contents. A table inside a table drops its
+    /// own result in its place. Where the contents come from is the deriving table's.</summary>
     public class RDSTable : RDSObject
     {
         public int Count { get; set; } = 1;
-        public List<RDSObject> Contents { get; set; } = new List<RDSObject>();
+
+        [XmlIgnore]
+        public virtual IEnumerable<IRDSObject> rdsContents { get { return new IRDSObject[0]; } }
 
         /// <summary>A new draw on every read: first each enabled Always entry, then weighted random
         /// picks among the enabled entries until Count entries are dropped.</summary>
@@ -40,9 +42,9 @@ namespace rds
             get
             {
                 var result = new List<IRDSObject>();
-                var dropped = new HashSet<RDSObject>();
+                var dropped = new HashSet<IRDSObject>();
                 int count = 0;
-                foreach (var e in Contents)
+                foreach (var e in rdsContents)
                 {
                     if (!e.Enabled || !e.Always) continue;
                     Drop(e, result, dropped);
@@ -51,11 +53,11 @@ namespace rds
                 for (; count < Count; count++)
                 {
                     double total = 0;
-                    foreach (var e in Contents) if (CanPick(e, dropped)) total += e.Probability;
+                    foreach (var e in rdsContents) if (CanPick(e, dropped)) total += e.Probability;
                     if (total <= 0) break;
                     double r = Random.value * total;
-                    RDSObject hit = null;
-                    foreach (var e in Contents)
+                    IRDSObject hit = null;
+                    foreach (var e in rdsContents)
                     {
                         if (!CanPick(e, dropped)) continue;
                         hit = e;
@@ -68,9 +70,9 @@ namespace rds
             }
         }
 
-        static bool CanPick(RDSObject e, HashSet<RDSObject> dropped) { return e.Enabled && e.Probability > 0 && !dropped.Contains(e); }
+        static bool CanPick(IRDSObject e, HashSet<IRDSObject> dropped) { return e.Enabled && e.Probability > 0 && !dropped.Contains(e); }
 
-        static void Drop(RDSObject e, List<IRDSObject> result, HashSet<RDSObject> dropped)
+        static void Drop(IRDSObject e, List<IRDSObject> result, HashSet<IRDSObject> dropped)
         {
             if (e.Unique) dropped.Add(e);
             if (e is RDSTable table) result.AddRange(table.Result);
