@@ -228,7 +228,7 @@ public static class GameScenes
         clouds.AddComponent<UnparentOnAwake>();
         Obj("Cloud", clouds.transform);
         Add<HubCloudMover>(clouds, c => { c.HeightMin = 20f; c.HeightMax = 30f; });
-        Add<RotateObject>(Obj("Moon", planet, 0f, 12f, 20f), r => { r.Axis = Vector3.up; r.Rate = 10f; });
+        Add<RotateObject>(Obj("Moon", planet, 0f, 12f, 20f), r => { r.Axis = Vector3.up; r.Rate = 10f; }, "targetTransform");
 
         // The main menu faces the player at the planet's rest rotation; it holds the info panels.
         Transform menuView = Obj("MainMenuView", planet).transform;

@@ -199,6 +199,16 @@ namespace UnityEngine
                     rb.rotation = Quaternion.AngleAxis(rb.angularVelocity.magnitude * dt * Mathf.Rad2Deg, rb.angularVelocity) * rb.rotation;
             }
             var cs = Colliders(~0).ToArray();
+            // A falling body comes to rest, by the solid collider on its own object, on top of the solid
+            // colliders that have no body (the ground).
+            foreach (var c in cs.Where(c => !c.isTrigger && c.GetComponent<Rigidbody>() != null && !c.GetComponent<Rigidbody>().isKinematic))
+                foreach (var s in cs.Where(s => !s.isTrigger && s.attachedRigidbody == null && Overlap(c, s)))
+                {
+                    var rb = c.GetComponent<Rigidbody>();
+                    if (rb.velocity.y > 0f) break;
+                    rb.position += Vector3.up * Math.Max(0f, s.WorldBounds().max.y - c.WorldBounds().min.y);
+                    rb.velocity = new Vector3(rb.velocity.x, 0f, rb.velocity.z);
+                }
             var now = new HashSet<(int, int)>();
             var enter = new List<(Collider, Collider)>();
             for (int i = 0; i < cs.Length; i++)

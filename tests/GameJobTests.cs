@@ -1,0 +1,357 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GALBENIX;
+using InControl;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>One test per game job (10-18), each a run of the game as player/ plays it: the scenes of
+/// GameScenes from the launcher on, input as a user gives it, frames from the engine host.</summary>
+[Collection("Engine")]
+public class GameJobTests : IDisposable
+{
+    static readonly string package = GameData.Pack();
+
+    /// <summary>CGame is a singleton that keeps its entities, map and handlers; a new start of the
+    /// program begins without one, and no test leaves its game to the next.</summary>
+    static void NoGame()
+    {
+        typeof(CGame).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        EngineHost.Reset();
+    }
+
+    public void Dispose() { NoGame(); }
+
+    /// <summary>A new start of the program: a fresh engine on the packaged app and the profile folder
+    /// (a new one unless given), the launcher scene loaded as player/ loads it.</summary>
+    static string Launch(string profile = null)
+    {
+        NoGame();
+        HvrApi.Reset();
+        CResourceCache.Clear();
+        profile = profile ?? Path.Combine(Path.GetDirectoryName(package), Guid.NewGuid().ToString("N"));
+        GameScenes.Setup(package, profile);
+        UnityEngine.Random.InitState(1);
+        EngineHost.LoadScene(GameScenes.LauncherScene);
+        EngineHost.Frame();
+        return profile;
+    }
+
+    static void Tap(InputControlType control)
+    {
+        InputManager.ActiveDevice.SetControl(control, 1f);
+        EngineHost.Frame();
+        InputManager.ActiveDevice.SetControl(control, 0f);
+        EngineHost.Frame();
+    }
+
+    static void Key(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        EngineHost.Frame();
+        Input.SetKey(key, false);
+        EngineHost.Frame();
+    }
+
+    /// <summary>Turns the head towards the object, as the player's look command does.</summary>
+    static void LookAt(GameObject target)
+    {
+        Transform head = GameObject.Find("Camera Center").transform;
+        head.rotation = Quaternion.LookRotation(target.transform.position - head.position);
+        EngineHost.Frame();
+    }
+
+    static void Use(string name)
+    {
+        LookAt(GameObject.Find(name));
+        Tap(InputControlType.Action1);
+    }
+
+    static bool RunUntil(Func<bool> done, float seconds)
+    {
+        for (float t = 0f; t < seconds && !done(); t += EngineHost.FrameTime) EngineHost.Frame();
+        return done();
+    }
+
+    static string Text(string path) { return GameObject.Find(path).GetComponent<TextMeshPro>().text; }
+
+    static CPlayer Player { get { return CGame.Instance.Player; } }
+
+    static uint Credits { get { return Player.GetCurrency(eCurrencyType.Credits).Amount; } }
+
+    static CUnit[] Vehicles()
+    {
+        return Object.FindObjectsOfType<EntityLink>().Select(l => l.Entity).OfType<CUnit>()
+            .Where(u => !u.Dead && u.GetProto().EntityType == eEntityType.Creep).ToArray();
+    }
+
+    /// <summary>From the hub's main menu: the right bumper turns to Map1, A on its pedestal launches it,
+    /// Start skips the intro.</summary>
+    static void EnterMap1()
+    {
+        Tap(InputControlType.RightBumper);
+        EngineHost.RunFor(1f);
+        LookAt(GameObject.Find("Pedestal Map1"));
+        Tap(InputControlType.Action1);
+        EngineHost.RunFor(3.5f);
+        Tap(InputControlType.Start);
+    }
+
+    /// <summary>Map1 from the hub to a win: a bullet tower into socket 4 (300 credits to start), the map
+    /// started; a second one into socket 2 after the first kills, an anti-air tower into socket 1 before the
+    /// aerial wave.</summary>
+    static void WinMap1()
+    {
+        EnterMap1();
+        Assert.Equal(300u, Credits);
+        Use("Socket4");
+        Assert.Equal("BulletTower", GameObject.Find("Socket4").GetComponent<TowerSocket>().Tower.GetProto().Name);
+        Assert.Equal(200u, Credits);
+        Tap(InputControlType.Start);
+        EngineHost.RunFor(9f);
+        Assert.True(Credits > 200u, "no vehicle destroyed dropped currency");
+        Use("Socket2");
+        EngineHost.RunFor(12f);
+        Assert.True(Player.GetHealth() < 10f, "no vehicle reached the goal");
+        Tap(InputControlType.LeftBumper);
+        Use("Socket1");
+        Assert.Equal("AntiAirTower", GameObject.Find("Socket1").GetComponent<TowerSocket>().Tower.GetProto().Name);
+        Assert.True(RunUntil(() => CGame.Instance.CurrentMap.State == eMapState.Won, 30f));
+    }
+
+    [Fact]
+    public void Job10_launch_shows_the_logo_fades_and_loads_the_hub_with_protos_and_profile()
+    {
+        Launch();
+        Assert.True(GameObject.Find("Company Logo").activeSelf);
+        Assert.Null(GameObject.Find("Game Logo"));
+        EngineHost.RunFor(3.5f);
+        float alpha = GameObject.Find("LeftEye").GetComponent<OVRScreenFade>().currentAlpha;
+        Assert.InRange(alpha, 0.1f, 0.9f);
+        Assert.NotNull(CGame.Instance.Player);
+        EngineHost.RunFor(1f);
+
+        Assert.Null(GameObject.Find("Launcher"));
+        Assert.NotNull(HubController.Instance);
+        Assert.Equal(Directory.GetFiles(Path.Combine(GameData.Source(), "Proto", "Entities")).Length, CGame.GameDB.EntityProtos.Count);
+        Assert.Equal(2, CGame.GameDB.MapProtos.Count);
+        CProgressionElement progress = Player.ProgressionElement;
+        Assert.True(progress.IsMapUnlocked("Map1"));
+        Assert.False(progress.IsMapUnlocked("Map2"));
+    }
+
+    [Fact]
+    public void Job11_hub_opens_and_closes_a_panel_moves_to_map1_refuses_locked_map2_and_starts_map1()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        Use("Planet/UIHub/MainPanel/Towers");
+        Assert.True(GameObject.Find("Planet/UIHub/Towers Panel").activeSelf);
+        Assert.Null(GameObject.Find("Planet/UIHub/MainPanel"));
+        Assert.NotEmpty(Object.FindObjectsOfType<UIProtoTowerDetails>());
+        Tap(InputControlType.Action2);
+        Assert.NotNull(GameObject.Find("Planet/UIHub/MainPanel"));
+        Assert.Null(GameObject.Find("Planet/UIHub/Towers Panel"));
+
+        Tap(InputControlType.RightBumper);
+        Assert.Equal(0, HubController.Instance.CurrentlySelectedMapID);
+        Tap(InputControlType.RightBumper);
+        Assert.Equal(0, HubController.Instance.CurrentlySelectedMapID);
+        Assert.False(HubController.Instance.GetMapItem(1).MapUnlocked);
+        Assert.Null(GameObject.Find("Map2 Selectables"));
+
+        EngineHost.RunFor(1f);
+        LookAt(GameObject.Find("Pedestal Map1"));
+        Tap(InputControlType.Action1);
+        EngineHost.RunFor(3.5f);
+        Assert.Equal("Map1", CGame.Instance.CurrentMap.Proto.Name);
+        Assert.Equal(eMapMode.Normal, CGame.Instance.CurrentMap.MapMode);
+    }
+
+    [Fact]
+    public void Job12_map1_is_won_with_towers_bought_currency_dropped_and_health_lost_at_the_goal()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        WinMap1();
+        Assert.InRange(Player.GetHealth(), 1f, 9f);
+        Assert.Empty(Vehicles());
+    }
+
+    [Fact]
+    public void Job13_endless_round_two_brings_tougher_vehicles_and_a_drone_back_then_the_endless_score()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        WinMap1();
+        Use("HUD/Quit");
+        EngineHost.RunFor(3f);
+        Use("Endless Button");
+        LookAt(GameObject.Find("Pedestal Map1"));
+        Tap(InputControlType.Action1);
+        EngineHost.RunFor(3.5f);
+        Tap(InputControlType.Start);
+        CMap map = CGame.Instance.CurrentMap;
+        Assert.True(map.Endless);
+        Assert.Equal(3, Player.NumDronesRemaining);
+        Use("Socket4");
+        Use("Socket2");
+        Tap(InputControlType.Start);
+        Assert.True(RunUntil(() => Vehicles().Length > 0, 5f));
+        LookAt(Vehicles()[0].GetGameObject().transform.Find("Selectable").gameObject);
+        Tap(InputControlType.Action1);
+        Assert.Equal(2, Player.NumDronesRemaining);
+
+        Assert.True(RunUntil(() => map.CurrentRoundIndex == 1, 90f));
+        Assert.Equal(3, Player.NumDronesRemaining);
+        Assert.True(RunUntil(() => Vehicles().Length > 0, 10f));
+        Assert.Equal(90f, Vehicles()[0].GetMaxHealth());          // 30 x 3 in round two
+        Assert.True(RunUntil(() => map.State == eMapState.Lost, 120f));
+        int score = Player.ProgressionElement.GetMapProgress("Map1").HighestEndlessScore;
+        Assert.True(score > 1000000, "score " + score);
+        Assert.NotNull(GameObject.Find("New Record"));
+        Use("HUD/Quit");
+        EngineHost.RunFor(3f);
+        Assert.Equal(score.ToString("N0"), Text("Planet/Pedestal Map1/Map1 Selectables/Endless/Best Score/Visual/Score"));
+    }
+
+    [Fact]
+    public void Job14_a_drone_hacks_a_vehicle_energy_fills_and_the_bombard_fires_where_the_player_looks()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        EnterMap1();
+        Use("Socket5");
+        Use("Socket4");
+        Tap(InputControlType.Start);
+        Assert.True(RunUntil(() => Vehicles().Length > 0, 5f));
+        CUnit car = Vehicles()[0];
+        LookAt(car.GetGameObject().transform.Find("Selectable").gameObject);
+        Tap(InputControlType.Action1);
+        Assert.Equal(1, Player.NumDronesRemaining);
+        Assert.True(RunUntil(() => car.AbilityElement.IsRunningAbilityOfType<CAbilityHackedDebuff>(), 10f));
+
+        Assert.True(RunUntil(() => Player.StatElement.GetStatFraction<CStatEnergy>() >= 1f, 40f));
+        Assert.NotNull(GameObject.Find("Activation Help"));
+        Tap(InputControlType.Action3);
+        Assert.True(Player.UsingVRPower);
+        Assert.True(UIVRPowerBombardHUD.Instance.Showing);
+        Assert.True(RunUntil(() => Vehicles().Length > 0, 10f));
+        CUnit target = Vehicles()[0];
+        LookAt(target.GetGameObject().transform.Find("Selectable").gameObject);
+        Tap(InputControlType.Action1);
+        EngineHost.RunFor(0.2f);
+        Assert.True(target.Dead);
+    }
+
+    [Fact]
+    public void Job15_a_won_map_gives_a_medal_and_unlocks_the_next_and_a_new_start_loads_them()
+    {
+        string profile = Launch();
+        EngineHost.RunFor(5f);
+        WinMap1();
+        Assert.Equal(eMedal.Silver, Player.ProgressionElement.GetMedalForMapProtoName("Map1"));
+        Assert.True(Player.ProgressionElement.IsMapUnlocked("Map2"));
+
+        Launch(profile);
+        EngineHost.RunFor(5f);
+        Assert.Equal(eMedal.Silver, Player.ProgressionElement.GetMedalForMapProtoName("Map1"));
+        Assert.True(Player.ProgressionElement.IsMapUnlocked("Map2"));
+        Tap(InputControlType.RightBumper);
+        Tap(InputControlType.RightBumper);
+        Assert.Equal(1, HubController.Instance.CurrentlySelectedMapID);
+    }
+
+    [Fact]
+    public void Job16_hud_follows_currency_health_and_waves_and_a_flyout_shows_the_cost()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        EnterMap1();
+        Use("Socket4");
+        Assert.Contains("-100", Object.FindObjectsOfType<UIFlyout>().Select(f => f.AmountTextLabel.text));
+        EngineHost.RunFor(0.6f);
+        Assert.Equal("200", Text("HUD/Displays/Credits/CurrencyText"));
+        Assert.Equal("10", Text("HUD/Displays/Health"));
+        Tap(InputControlType.Start);
+        Assert.Equal("1", Text("HUD/Displays/Waves/Visual/Current Wave"));
+        Assert.True(RunUntil(() => Player.GetHealth() < 10f, 20f));
+        EngineHost.RunFor(0.6f);
+        Assert.Equal(Player.GetHealth().ToString(), Text("HUD/Displays/Health"));
+        Assert.Equal(Credits.ToString(), Text("HUD/Displays/Credits/CurrencyText"));
+        Assert.Equal("2", Text("HUD/Displays/Waves/Visual/Current Wave"));
+        Assert.Equal("3", Text("HUD/Displays/Waves/Visual/Max Waves"));
+    }
+
+    static string Printed(Action action)
+    {
+        TextWriter old = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try { action(); }
+        finally { Console.SetOut(old); }
+        return output.ToString();
+    }
+
+    [Fact]
+    public void Job17_back_button_confirms_quit_in_the_hub_and_leaves_a_map_and_the_launch_fades_the_camera()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        Tap(InputControlType.RightBumper);
+        Assert.Contains("cursor reset", Printed(() => Key(KeyCode.Escape)));
+        Assert.Equal(-1, HubController.Instance.CurrentlySelectedMapID);
+        EngineHost.RunFor(1.5f);
+        Assert.Contains("confirm quit", Printed(() => Key(KeyCode.Escape)));
+        Tap(InputControlType.RightBumper);
+
+        LookAt(GameObject.Find("Pedestal Map1"));
+        Tap(InputControlType.Action1);
+        EngineHost.RunFor(1.5f);
+        Material fade = GameObject.Find("Fade Overlay").GetComponent<Renderer>().material;
+        Assert.InRange(fade.GetColor(Shader.PropertyToID("_Color")).a, 0.3f, 0.7f);
+        EngineHost.RunFor(3f);
+        Tap(InputControlType.Start);
+        Key(KeyCode.Escape);
+        Assert.NotNull(GameObject.Find("Exit Prompt"));
+        Key(KeyCode.Escape);
+        EngineHost.Frame();
+        Assert.Null(CGame.Instance.CurrentMap);
+        Assert.NotNull(HubController.Instance);
+    }
+
+    [Fact]
+    public void Job18_scene_helpers_rotate_unparent_reveal_text_and_self_destruct()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        Transform moon = GameObject.Find("Moon").transform;
+        Quaternion before = moon.localRotation;
+        Assert.Null(GameObject.Find("Clouds").transform.parent);
+        EngineHost.RunFor(1f);
+        Assert.InRange(Quaternion.Angle(before, moon.localRotation), 8f, 12f);
+
+        Tap(InputControlType.RightBumper);
+        EngineHost.RunFor(1f);
+        LookAt(GameObject.Find("Pedestal Map1"));
+        Tap(InputControlType.Action1);
+        EngineHost.RunFor(3f);
+        TextMeshPro intro = GameObject.Find("Intro Text").GetComponent<TextMeshPro>();
+        Assert.InRange(intro.maxVisibleCharacters, 1, intro.text.Length - 1);
+        Assert.True(RunUntil(() => GameObject.Find("HUD/Continue") != null, 10f));
+        Assert.Equal(intro.text.Length, intro.maxVisibleCharacters);
+
+        Tap(InputControlType.Start);
+        Use("Socket4");
+        Use("Socket4");
+        Use("Socket4");
+        GameObject fx = GameObject.Find("FX upgrade(Clone)");
+        Assert.NotNull(fx);
+        EngineHost.RunFor(1.1f);
+        Assert.False(fx.activeSelf);
+    }
+}
