@@ -287,26 +287,16 @@ public class GameJobTests : IDisposable
         Assert.Equal("3", Text("HUD/Displays/Waves/Visual/Max Waves"));
     }
 
-    static string Printed(Action action)
-    {
-        TextWriter old = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try { action(); }
-        finally { Console.SetOut(old); }
-        return output.ToString();
-    }
-
     [Fact]
     public void Job17_back_button_confirms_quit_in_the_hub_and_leaves_a_map_and_the_launch_fades_the_camera()
     {
         Launch();
         EngineHost.RunFor(5f);
         Tap(InputControlType.RightBumper);
-        Assert.Contains("cursor reset", Printed(() => Key(KeyCode.Escape)));
+        Assert.Contains("cursor reset", HeadsetTests.Printed(() => Key(KeyCode.Escape)));
         Assert.Equal(-1, HubController.Instance.CurrentlySelectedMapID);
         EngineHost.RunFor(1.5f);
-        Assert.Contains("confirm quit", Printed(() => Key(KeyCode.Escape)));
+        Assert.Contains("confirm quit", HeadsetTests.Printed(() => Key(KeyCode.Escape)));
         Tap(InputControlType.RightBumper);
 
         LookAt(GameObject.Find("Pedestal Map1"));

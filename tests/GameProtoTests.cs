@@ -25,14 +25,11 @@ public static class GameData
     public static string Pack(params (string name, string text)[] extra)
     {
         string path = Path.Combine(root, Guid.NewGuid().ToString("N") + ".apk");
-        using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
-        {
-            foreach (string file in Directory.GetFiles(Source(), "*", SearchOption.AllDirectories))
-                zip.CreateEntryFromFile(file, "assets/" + Path.GetRelativePath(Source(), file).Replace('\\', '/'));
+        GameScenes.Pack(Source(), path);
+        using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Update))
             foreach (var entry in extra)
                 using (StreamWriter writer = new StreamWriter(zip.CreateEntry(entry.name).Open()))
                     writer.Write(entry.text);
-        }
         return path;
     }
 

@@ -33,7 +33,7 @@ public class HeadsetTests
         return reply.Result;
     }
 
-    static string Printed(Action action)
+    internal static string Printed(Action action)
     {
         TextWriter old = Console.Out;
         StringWriter output = new StringWriter();
