@@ -97,17 +97,18 @@ commands (one a line; # comments):
 
     // ---- frames
 
-    /// <summary>One engine frame; the headset first reports the controller's pose to its scene object.</summary>
-    static void Frame()
+    /// <summary>The headset reports the controller's pose to its scene object.</summary>
+    static void Pose()
     {
         GameObject controller = GameObject.Find("RightController");
         if (controller != null) controller.transform.localRotation = HvrApi.Controllers[1].Rotation;
-        EngineHost.Frame();
     }
 
-    static void RunFor(float seconds)
+    /// <summary>One engine frame, the pose first.</summary>
+    static void Frame()
     {
-        for (double t = 0; t < seconds - 1e-6; t += EngineHost.FrameTime) Frame();
+        Pose();
+        EngineHost.Frame();
     }
 
     // ---- commands
@@ -129,7 +130,7 @@ commands (one a line; # comments):
                 Input.SetAxisRaw("mouse y", 0f);
                 Gaze();
                 break;
-            case "wait": RunFor(float.Parse(a[1])); break;
+            case "wait": Pose(); EngineHost.RunFor(float.Parse(a[1])); break;
             case "scene": Scene(a.Length > 1 ? string.Join(" ", a.Skip(1)) : null); break;
             case "hit": Console.WriteLine(Ask(string.Join(" ", new[] { "getHandlerHit" }.Concat(a.Skip(1))))); break;
             case "texts": Texts(); break;

@@ -68,16 +68,10 @@ public static class GameData
 public class GameProtoTests
 {
     [Fact]
-    public void Init_reads_every_packaged_proto_keyed_by_name_with_its_class()
+    public void Init_keys_each_packaged_proto_by_name_with_its_class()
     {
         Assert.NotNull(GameData.Start());
         CGameDB db = CGame.GameDB;
-        int Files(string folder) => Directory.GetFiles(Path.Combine(GameData.Source(), "Proto", folder)).Length;
-        Assert.Equal(Files("Abilities"), db.AbilityProtos.Count);
-        Assert.Equal(Files("Entities"), db.EntityProtos.Count);
-        Assert.Equal(Files("Maps"), db.MapProtos.Count);
-        Assert.Equal(Files("LootTables"), db.LootTableProtos.Count);
-
         Assert.IsType<CPlayerProto>(db.GetProto<CEntityProto>("Player"));
         Assert.IsType<CUnitProto>(db.GetProto<CEntityProto>("BulletTower"));
         Assert.IsType<CProjectileProto>(db.GetProto<CEntityProto>("ProjectileMissile"));

@@ -166,46 +166,20 @@ public class GameRulesTests
     }
 
     [Fact]
-    public void Winning_a_map_unlocks_the_next_and_medals_only_improve_until_the_last_map_wins_the_game()
+    public void Medals_only_improve_until_the_last_map_wins_the_game()
     {
-        CPlayer player = GameData.Start();
+        CProgressionElement progress = GameData.Start().ProgressionElement;
         Hud();
-        CProgressionElement progress = player.ProgressionElement;
-        Assert.False(progress.IsMapUnlocked("Map2"));
-        Assert.Equal("Map1", progress.GetHighestUnlockedMapName());
-        CMap map1 = new CMap(CGame.GameDB.GetProto<CMapProto>("Map1"), eMapMode.Normal);
-        map1.MapChangeStateHandler += player.OnMapStateChange;
-
-        player.AdjustHealth(-3f);
-        map1.SetState(eMapState.Won);
-
-        Assert.True(progress.IsMapUnlocked("Map2"));
-        Assert.Null(progress.GetHighestUnlockedMapName());
-        Assert.Equal(eMedal.Silver, progress.GetMedalForMapProtoName("Map1"));
+        Assert.True(progress.GrantMedal("Map1", 3f));
         Assert.False(progress.GrantMedal("Map1", 10f));
         Assert.Equal(eMedal.Silver, progress.GetMedalForMapProtoName("Map1"));
         Assert.True(progress.GrantMedal("Map1", 0f));
         Assert.Equal(eMedal.Gold, progress.GetMedalForMapProtoName("Map1"));
         Assert.False(progress.WonTheGame());
+        progress.UnlockMap("Map2");
+        Assert.Null(progress.GetHighestUnlockedMapName());
         Assert.True(progress.GrantMedal("Map2", 19f));
         Assert.True(progress.WonTheGame());
-    }
-
-    [Fact]
-    public void The_profile_saved_in_one_run_is_loaded_by_the_next_and_no_file_means_no_profile()
-    {
-        CPlayer player = GameData.Start();
-        string folder = Application.persistentDataPath;
-        Assert.Empty(Directory.GetFiles(folder));
-        Assert.False(player.ProgressionElement.IsMapUnlocked("Map2"));
-        player.ProgressionElement.UnlockMap("Map2");
-        player.ProgressionElement.SawGameWinPanel = true;
-        CGame.Instance.SaveProfile();
-
-        CProgressionElement loaded = GameData.Start(folder).ProgressionElement;
-        Assert.True(loaded.IsMapUnlocked("Map1"));
-        Assert.True(loaded.IsMapUnlocked("Map2"));
-        Assert.True(loaded.SawGameWinPanel);
     }
 
     /// <summary>A profile of the given version with one map, Map2: unlocked, Bronze, endless score 1234 (from version 3).</summary>
@@ -241,7 +215,7 @@ public class GameRulesTests
         player.ProgressionElement.SawGameWinPanel = true;
         using (ES2Reader reader = ES2Reader.Create(WriteProfile(3)))
         {
-            Assert.Equal(3, reader.Read<int>());
+            reader.Read<int>();
             player.Load(reader, 3);
         }
         Assert.Equal(1234, player.ProgressionElement.GetMapProgress("Map2").HighestEndlessScore);

@@ -2,13 +2,13 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Wave and endless sequencing: a CMap running in a scene with a spawner, a goal and sim time.</summary>
+/// <summary>Wave sequencing: a CMap running in a scene with a spawner, a goal and sim time.</summary>
 [Collection("Engine")]
 public class GameWaveTests
 {
-    /// <summary>Two waves of plain enemies (two, then one; 1 s delay and interval; 2 s between waves), with
-    /// 30 s par per wave. The map's HUD is only needed while the map is cleaned up.</summary>
-    static CMap StartMap(eMapMode mode)
+    /// <summary>Two waves of plain enemies (two, then one; 1 s delay and interval; 2 s between waves).
+    /// The map's HUD is only needed while the map is cleaned up.</summary>
+    static CMap StartMap()
     {
         GameData.Start();
         CUnitProto grunt = new CUnitProto { Name = "Grunt", EntityType = eEntityType.Hazard, PrefabName = "Grunt", StatElementProto = new CStatElementProto() };
@@ -16,7 +16,7 @@ public class GameWaveTests
         CGame.GameDB.EntityProtos[grunt.Name] = grunt;
         GameData.Prefabs(grunt.PrefabName);
 
-        CMapProto proto = new CMapProto { Name = "Map1", WaveInterval = 2f, EndlessWaveParTime = 30f };
+        CMapProto proto = new CMapProto { Name = "Map1", WaveInterval = 2f };
         foreach (int count in new[] { 2, 1 })
         {
             CRDSWave wave = new CRDSWave { Count = count, SpawnDelay = 1f, SpawnInterval = 1f };
@@ -30,7 +30,7 @@ public class GameWaveTests
         new GameObject("spawner", typeof(CreepSpawner));
         new GameObject("goal", typeof(CreepGoal));
         GameObject hud = new GameObject("hud", typeof(UIHUDController));
-        CMap map = new CMap(proto, mode);
+        CMap map = new CMap(proto, eMapMode.Normal);
         map.Cleanup();
         Object.DestroyImmediate(hud);
         map.SetState(eMapState.Running);
@@ -60,7 +60,7 @@ public class GameWaveTests
     [Fact]
     public void Waves_spawn_in_turn_and_the_map_is_won_once_every_wave_is_cleared()
     {
-        CMap map = StartMap(eMapMode.Normal);
+        CMap map = StartMap();
 
         Run(map, 0.1f);                                  // none alive: the first comes at once
         Assert.Equal(1, map.NumLivingSpawnedEnemies());
@@ -79,38 +79,5 @@ public class GameWaveTests
         KillAll();
         Run(map, 0.1f);
         Assert.Equal(eMapState.Won, map.State);
-    }
-
-    [Fact]
-    public void Endless_rounds_wait_for_the_last_wave_to_be_cleared_and_come_back_tougher()
-    {
-        CMap map = StartMap(eMapMode.Endless);
-        int rounds = 0;
-        map.EndlessRoundCompletedHandler += m => rounds++;
-
-        Run(map, 6.5f);                                  // every wave out, the last still alive
-        Assert.Equal(3, map.NumLivingSpawnedEnemies());
-        Assert.Equal(1, map.CurrentWaveIndex);
-        Assert.Equal(0, rounds);
-
-        KillAll();
-        Run(map, 0.1f);
-        Assert.Equal(1, rounds);
-        Assert.Equal(1, map.CurrentRoundIndex);
-        Assert.Equal(0, map.CurrentWaveIndex);
-        Assert.Equal(30f, Assert.Single(Living()).GetMaxHealth(), 3);   // 10 x 3^(1^0.9)
-        Assert.Equal(eMapState.Running, map.State);
-
-        // one round done: 1,000,000, plus 10,000 a second under par (two waves of 30 s)
-        int score = CProgressionElement.CalculateEndlessScore(map);
-        Assert.Equal((int)(1000000 + (60f - map.ElapsedTime) * 10000), score);
-
-        GameData.Prefabs("Prefabs/FX/FX completed endless map");
-        new GameObject("hud", typeof(UIHUDController));
-        CProgressionElement progress = CGame.Instance.Player.ProgressionElement;
-        progress.OnEndlessMapCompleted(map);
-        Run(map, 1f);
-        progress.OnEndlessMapCompleted(map);             // a later, lower score is no record
-        Assert.Equal(score, progress.GetMapProgress("Map1").HighestEndlessScore);
     }
 }

@@ -118,7 +118,7 @@ public class CPlayerController : CEntityController {
       // The HUD gets first use of Start; otherwise it toggles pause in a running or paused map, or
       // starts the map when placement isn't blocked.
       bool startHandled = (UIHUDController.Instance != null && UIHUDController.Instance.OnStartPressed());
-      if (!startHandled && CGame.Instance.CurrentMap != null) {
+      if (!startHandled) {
         if (CGame.Instance.CurrentMap.State == eMapState.Running || CGame.Instance.CurrentMap.State == eMapState.Paused) {
           CGame.Instance.TogglePause();
         }

@@ -139,8 +139,7 @@ public class CStatSpeedProto : CStatProto
 }
 
 /// <summary>
-/// The player's energy for the VR power: starts empty, refills at RechargeRate per second while
-/// the current map runs, and stays between 0 and the base value.
+/// The player's energy for the VR power: starts empty and stays between 0 and the base value.
 /// </summary>
 public class CStatEnergy : CStat
 {
@@ -149,15 +148,6 @@ public class CStatEnergy : CStat
     public override void Reset()
     {
         mValue = 0f;
-    }
-
-    public override void OnUpdate()
-    {
-        CMap map = CGame.Instance.CurrentMap;
-        if (map != null && map.State == eMapState.Running)
-        {
-            AdjustValue((Proto as CStatEnergyProto).RechargeRate * SimTime.deltaTime, false);
-        }
     }
 
     public override void SetValue(float value, bool setBaseValue)
@@ -170,8 +160,6 @@ public class CStatEnergy : CStat
 [Serializable]
 public class CStatEnergyProto : CStatProto
 {
-    public float RechargeRate { get; set; }
-
     public override CStat Create(CStatElement owner) { return new CStatEnergy(this, owner); }
 }
 

@@ -124,15 +124,10 @@ public class EntityLink : MonoBehaviour
     }
 
     /// <summary>
-    /// Tells the visuals under this object the entity's new level, with the same SetUpgradeLevel
-    /// message that beams get.
+    /// Called when the entity levels up; tower links override it.
     /// </summary>
     public virtual void OnUpgraded()
     {
-        if (Entity != null)
-        {
-            gameObject.BroadcastMessage("SetUpgradeLevel", Entity.GetUpgradeLevel(), SendMessageOptions.DontRequireReceiver);
-        }
     }
 
     public void SetHighlighted(bool highlighted)

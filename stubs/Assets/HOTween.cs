@@ -48,8 +48,6 @@ namespace Holoville.HOTween
         }
         public static Tweener To(object target, float duration, TweenParms parms) { return new Tweener(target, duration, parms, false); }
 
-        public static Tweener From(object target, float duration, string propName, object fromValue) { return From(target, duration, propName, fromValue, false); }
-        public static Tweener From(object target, float duration, string propName, object fromValue, bool isRelative) { return From(target, duration, new TweenParms().Prop(propName, fromValue, isRelative)); }
         public static Tweener From(object target, float duration, string propName, object fromValue, bool isRelative, EaseType easeType, float delay)
         {
             return From(target, duration, new TweenParms().Prop(propName, fromValue, isRelative).Ease(easeType).Delay(delay));

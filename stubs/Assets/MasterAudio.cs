@@ -1,34 +1,13 @@
-// Stand-in for the Master Audio sound asset: a sound device that plays nothing and keeps the playlist state.
+// Stand-in for the Master Audio sound asset: a sound device that plays nothing.
 using UnityEngine;
 
 public static class MasterAudio
 {
-    static float fadeFrom = 1f, fadeTo = 1f, fadeStart, fadeTime;
+    public static void ChangePlaylistByName(string playlistName, bool playFirstClip) { }
+    public static void FadePlaylistToVolume(float targetVolume, float fadeTime) { }
+    public static void FadeAllPlaylistsToVolume(float targetVolume, float fadeTime) { }
 
-    /// <summary>The playlist last changed to (null before any).</summary>
-    public static string PlaylistName { get; private set; }
-
-    /// <summary>The playlist volume, moving linearly (in real time) during a fade.</summary>
-    public static float PlaylistVolume
-    {
-        get
-        {
-            float t = fadeTime > 0f ? (Time.realtimeSinceStartup - fadeStart) / fadeTime : 1f;
-            return fadeFrom + (fadeTo - fadeFrom) * Mathf.Clamp01(t);
-        }
-    }
-
-    public static void ChangePlaylistByName(string playlistName, bool playFirstClip) { PlaylistName = playlistName; }
-    public static void FadePlaylistToVolume(float targetVolume, float fadeTime)
-    {
-        fadeFrom = PlaylistVolume;
-        fadeTo = targetVolume;
-        fadeStart = Time.realtimeSinceStartup;
-        MasterAudio.fadeTime = fadeTime;
-    }
-    public static void FadeAllPlaylistsToVolume(float targetVolume, float fadeTime) { FadePlaylistToVolume(targetVolume, fadeTime); }
-
-    static PlaySoundResult Play(string soundName) { return new PlaySoundResult { SoundPlayed = true, ActingVariation = new SoundGroupVariation(soundName) }; }
+    static PlaySoundResult Play(string soundName) { return new PlaySoundResult { SoundPlayed = true, ActingVariation = new SoundGroupVariation() }; }
 
     public static PlaySoundResult PlaySound(string soundName) { return Play(soundName); }
     public static bool PlaySoundAndForget(string soundName) { return Play(soundName).SoundPlayed; }
@@ -45,12 +24,9 @@ public class PlaySoundResult
     public SoundGroupVariation ActingVariation;
 }
 
-/// <summary>One playing sound: playing until stopped or faded out.</summary>
+/// <summary>One playing sound.</summary>
 public class SoundGroupVariation
 {
-    public SoundGroupVariation(string soundName) { SoundName = soundName; IsPlaying = true; }
-    public string SoundName { get; private set; }
-    public bool IsPlaying { get; private set; }
-    public void Stop(bool stopEndDetection) { IsPlaying = false; }
-    public void FadeOutNow() { IsPlaying = false; }
+    public void Stop(bool stopEndDetection) { }
+    public void FadeOutNow() { }
 }

@@ -27,12 +27,6 @@ namespace UnityEngine
 
         // ---- host API
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
-        public static void RegisterResource(string path, Object asset)
-        {
-            resources[path] = asset;
-            var go = asset as GameObject ?? (asset as Component)?.gameObject;
-            if (go != null) MakeAsset(go);
-        }
         // Builds a prefab: objects created inside build() are assets (no messages run on them) until instantiated.
         public static GameObject RegisterPrefab(string path, Action<GameObject> build)
         {
@@ -202,16 +196,6 @@ namespace UnityEngine
                 foreach (var mb in list) Activate(mb);
             }
         }
-        static void MakeAsset(GameObject go)
-        {
-            foreach (var t in go.InChildren(typeof(Transform), true).ToArray())
-            {
-                t.go.asset = true;
-                objects.Remove(t.go);
-                foreach (var c in t.go.comps) if (c is MonoBehaviour mb) { behaviours.Remove(mb); foreach (var r in routines) if (r.owner == mb) r.done = true; }
-            }
-        }
-
         // ---- destroy
         internal static void QueueDestroy(Object o, float t) { doomed.Add(new KeyValuePair<Object, double>(o, Time.timeD + t)); }
         internal static void DestroyNow(Object o)

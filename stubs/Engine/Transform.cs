@@ -39,7 +39,6 @@ namespace UnityEngine
 
         public int childCount { get { return kids.Count; } }
         public Transform GetChild(int index) { return kids[index]; }
-        public void DetachChildren() { foreach (var k in kids.ToArray()) k.SetParent(null, true); }
         public Transform Find(string n)
         {
             var t = this;
