@@ -51,8 +51,6 @@ class Example : BluetoothAdapter.ILeScanCallback, IBluetoothGattCallback
         Console.WriteLine("found: " + m_Found.GetName() + " " + m_Found.GetAddress() + " bond state " + m_Found.GetBondState());
 
         BluetoothGatt gatt = m_Found.ConnectGatt(null, false, new BluetoothGattCallback(this));
-        Wait(() => m_State == BluetoothProfile.STATE_CONNECTED);
-        gatt.DiscoverServices();
         Wait(() => m_Discovered);
         BluetoothGattCharacteristic characteristic = gatt.GetService(UUID.FromString(ThermometerService)).GetCharacteristic(UUID.FromString(Temperature));
 
@@ -92,6 +90,8 @@ class Example : BluetoothAdapter.ILeScanCallback, IBluetoothGattCallback
     {
         Console.WriteLine("connection state: " + newState + " status " + status);
         m_State = newState;
+        if (newState == BluetoothProfile.STATE_CONNECTED)
+            gatt.DiscoverServices();
     }
 
     public void OnServicesDiscovered(BluetoothGatt gatt, int status) { m_Discovered = status == BluetoothGatt.GATT_SUCCESS; }

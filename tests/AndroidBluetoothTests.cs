@@ -26,7 +26,12 @@ public class AndroidBluetoothTests
     {
         readonly BlockingCollection<string> m_Events = new BlockingCollection<string>();
         public string Next() { string e; Assert.True(m_Events.TryTake(out e, 5000)); return e; }
-        public void OnConnectionStateChange(BluetoothGatt gatt, int status, int newState) { m_Events.Add("state " + status + " " + newState); }
+        public void OnConnectionStateChange(BluetoothGatt gatt, int status, int newState)
+        {
+            // As a game does: once connected, services are discovered on the gatt handed in.
+            bool discovering = newState == BluetoothProfile.STATE_CONNECTED && gatt != null && gatt.DiscoverServices();
+            m_Events.Add("state " + status + " " + newState + (discovering ? " discovering" : ""));
+        }
         public void OnServicesDiscovered(BluetoothGatt gatt, int status) { m_Events.Add("discovered " + status); }
         public void OnCharacteristicRead(BluetoothGatt gatt, BluetoothGattCharacteristic c, int status) { m_Events.Add("read " + c.GetValue()[0]); }
         public void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic c) { m_Events.Add("changed " + c.GetValue()[0]); }
@@ -72,8 +77,7 @@ public class AndroidBluetoothTests
     {
         Sim.Phone.Add(peripheral);
         BluetoothGatt gatt = BluetoothAdapter.GetDefaultAdapter().GetRemoteDevice(peripheral.Address).ConnectGatt(null, false, new BluetoothGattCallback(events));
-        Assert.Equal("state 0 2", events.Next());
-        Assert.True(gatt.DiscoverServices());
+        Assert.Equal("state 0 2 discovering", events.Next());
         Assert.Equal("discovered 0", events.Next());
         return gatt;
     }

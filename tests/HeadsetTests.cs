@@ -76,6 +76,7 @@ public class HeadsetTests
         Transform panel = Make("Panel", hud).transform;
         Make("Score", panel, typeof(Text)).GetComponent<Text>().text = "42";
         Make("Hidden", panel).SetActive(false);
+        Make("Ice", new GameObject("Socket").transform).SetActive(false);
         EngineHost.Frame();
 
         JsonElement roots = JsonDocument.Parse(Ask("getAllGameObjects")).RootElement.GetProperty("GameObjects");
@@ -84,10 +85,11 @@ public class HeadsetTests
         Assert.Equal("42", Node(children, "Score").GetProperty("text").GetString());
         Assert.Equal(1, children.GetArrayLength());
         Assert.NotNull(Node(roots, "HVRCamera").GetProperty("instanceID").GetString());
+        Assert.Empty(Node(roots, "Socket").GetProperty("child").EnumerateArray());
     }
 
     [Fact]
-    public void Handler_hit_names_the_controller_and_reports_misses()
+    public void Handler_hit_names_the_body_hit_by_the_controller_and_reports_misses()
     {
         new GameObject("Dfx", typeof(HVRDfx));
         EngineHost.Frame();
@@ -97,7 +99,10 @@ public class HeadsetTests
         new GameObject("LeftController").transform.rotation = Quaternion.Euler(0f, 180f, 0f);
         Assert.Equal("{\"error\":\"object not hit\"}", Ask("getHandlerHit"));
 
-        new GameObject("Target", typeof(BoxCollider)).transform.position = new Vector3(0f, 0f, 5f);
+        GameObject body = new GameObject("Target", typeof(Rigidbody));
+        body.GetComponent<Rigidbody>().isKinematic = true;
+        body.transform.position = new Vector3(0f, 0f, 5f);
+        Make("Selectable", body.transform, typeof(BoxCollider));
         Assert.Equal("Target", JsonDocument.Parse(Ask("getHandlerHit")).RootElement.GetProperty("name").GetString());
         Assert.Contains("\"name\":\"Target\"", Ask("getHandlerHit Right Controller"));
         Assert.Equal("{\"error\":\"object not hit\"}", Ask("getHandlerHit Left Controller"));

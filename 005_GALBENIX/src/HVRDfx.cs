@@ -239,15 +239,15 @@ public class HVRDfx : MonoBehaviour
     {
         try
         {
-            // Roots are found by walking up from every leaf. A root appears once even when many
-            // leaves share it.
+            // Roots are found by walking up from every active transform (FindObjectsOfType skips
+            // inactive children, so a parent of inactive children only is no leaf here). A root
+            // appears once even when many transforms share it.
             List<Transform> topTransformList = new List<Transform>();
             Transform[] allTransforms = GameObject.FindObjectsOfType<Transform>();
             List<Transform> leaveTransformList = new List<Transform>();
             for (int i = 0; i < allTransforms.Length; i++)
             {
-                if (allTransforms[i].childCount == 0)
-                    leaveTransformList.Add(allTransforms[i]);
+                leaveTransformList.Add(allTransforms[i]);
 
             }
             Dictionary<Transform,bool> hashTable = new Dictionary<Transform, bool>();

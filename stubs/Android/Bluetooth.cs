@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace JavaSide
 {
@@ -284,6 +285,7 @@ namespace JavaSide
     {
         public const int GATT_SUCCESS = 0;
         public const int GATT_ERROR = 133;
+        const int ConnectionTime = 100;
         static readonly UUID CLIENT_CHARACTERISTIC_CONFIG = UUID.fromString("00002902-0000-1000-8000-00805f9b34fb");
 
         internal readonly string address;
@@ -297,12 +299,13 @@ namespace JavaSide
             this.address = address;
             m_Callback = callback;
             Phone.Connect(this);
-            Post(() =>
+            // A link takes a while to come up, so the state is reported after connectGatt has returned.
+            Task.Delay(ConnectionTime).ContinueWith(t => Post(() =>
             {
                 Peripheral p = Phone.Find(address);
                 m_Connected = p != null && p.Advertising;
                 m_Callback.onConnectionStateChange(this, m_Connected ? GATT_SUCCESS : GATT_ERROR, m_Connected ? 2 : 0);
-            });
+            }));
         }
 
         /// <summary>Runs on the Bluetooth stack's thread, unless the client was closed by then.</summary>

@@ -20,7 +20,8 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
+        // The body's transform when the collider belongs to one, else the collider's.
+        public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider?.transform; } }
         public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
