@@ -308,6 +308,14 @@ public static class GameScenes
                 m.MapDisplayNameComponent = Text("Map Name", m.UIRootObject.transform, "", 0f, 1.5f, 0f);
                 m.MainSelectable = Sel<Selectable>(mapSelectables[id].transform, "Launch", 1f, "LaunchMap=Launch");
                 m.MainSelectable.ShowGamepadHelp = true;
+                // Gaze buttons beside the launch one hand their commands on to the pedestal's handler.
+                foreach (string c in new[] { "Previous Map:-2.5:SelectPreviousMap", "Next Map:2.5:SelectNextMap" })
+                {
+                    Selectable arrow = Sel<Selectable>(mapSelectables[id].transform, c.Split(':')[0], 0.5f, c.Split(':')[2]);
+                    arrow.transform.localPosition = new Vector3(float.Parse(c.Split(':')[1]), 0f, 0f);
+                    Text("Label", arrow.transform, c.Split(':')[0]);
+                    arrow.SelectableActivatedHandler += (sel, command) => m.MainSelectable.SelectableActivatedHandler(sel, command);
+                }
                 m.MedalObject = Obj("Medal", ped.transform, 0f, 1f, 0f);
                 m.MedalRenderer = m.MedalObject.AddComponent<MeshRenderer>();
                 m.GlobeObject = Obj("Globe", ped.transform);
@@ -358,7 +366,7 @@ public static class GameScenes
     static void Map()
     {
         if (GameHook.Instance == null) Persistent();
-        Rig(new Vector3(0f, 7f, -9f), Quaternion.Euler(30f, 0f, 0f));
+        Transform head = Rig(new Vector3(0f, 7f, -9f), Quaternion.Euler(30f, 0f, 0f));
 
         // The road runs left to right; land vehicles drive it, aerial ones fly above and behind it.
         foreach (eEntityMoveType type in new[] { eEntityMoveType.Land, eEntityMoveType.Air })
@@ -366,10 +374,24 @@ public static class GameScenes
             float y = type == eEntityMoveType.Air ? 4f : 0f, z = type == eEntityMoveType.Air ? 7f : 5f;
             GameObject sp = Obj(type + " Spawner", null, -16f, y, z);
             sp.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
-            Obj("Incoming", sp.transform).AddComponent<WaypointActiveIndicator>();
+            // Land spawners announce a wave with a label, the air spawner with its helipad lights; goals warn with a light.
+            if (type == eEntityMoveType.Land)
+                Add<WaypointIncomingIndicator>(Obj("Incoming", sp.transform, 0f, 1.5f, 0f), w =>
+                {
+                    w.VisualRoot = Obj("Visual", w.transform);
+                    w.IncomingLabel = Text("Label", w.VisualRoot.transform, "Incoming!");
+                    w.OffColor = Color.gray;
+                    w.OnColor = Color.red;
+                });
+            else
+                Add<WaypointHelipad>(Obj("Helipad", sp.transform), h => { h.OffColor = Color.gray; h.OnColor = Color.white; });
             Add<CreepSpawner>(sp, s => s.EntityMoveType = type);
             GameObject goal = Obj(type + " Goal", null, 16f, y, z);
-            Obj("Warning", goal.transform).AddComponent<WaypointActiveIndicator>();
+            Add<WaypointWarningLight>(Obj("Warning", goal.transform, 0f, 1f, 0f), w =>
+            {
+                w.OffColor = w.GlowOffColor = Color.gray;
+                w.OnColor = w.GlowOnColor = Color.red;
+            });
             Add<CreepGoal>(goal, g => g.EntityMoveType = type);
         }
 
@@ -446,7 +468,10 @@ public static class GameScenes
         });
         Text("Text", d.Find("Input Help/Gaze Help"), "Look at a socket and press A to build");
         Text("Text", d.Find("Input Help/Drone Help"), "Look at a vehicle and press A to send a drone");
-        Add<UIGearVRExitMapHelper>(Obj("Exit Helper", hud, 0f, 2f, 0f), x => x.VisualRoot = Text("Exit Prompt", x.transform, "Press back again to leave the map").gameObject);
+        GameObject exit = Obj("Exit Helper", hud, 0f, 2f, 0f);
+        Add<UIGearVRExitMapHelper>(exit, x => x.VisualRoot = Text("Exit Prompt", x.transform, "Press back again to leave the map", 0f, 0f, 2f).gameObject);
+        // The prompt follows the head.
+        Add<SetParentToGalvorioCameraCenterOnStart>(exit, f => { f.hvrCameraGameObject = head.parent; f.targetChild = exit.transform; });
         Add<MapStateShowHideHelper>(Obj("Pause Banner", hud, 0f, 3f, 0f), m =>
         {
             m.ActiveMapStates = new[] { eMapState.Paused };
@@ -466,7 +491,8 @@ public static class GameScenes
         Add<UIHUDController>(hudGo, h =>
         {
             h.TowerButtonPrefab = Res("Prefabs/UI/Tower Select Button");
-            h.TowerButtonCenterAnchor = Obj("Tower Buttons", hud, 0f, -1.5f, 0f).transform;
+            // The picker sits below the gaze lines to the sockets, so each socket can be looked at past it.
+            h.TowerButtonCenterAnchor = Obj("Tower Buttons", hud, 0f, -3f, 0f).transform;
             h.TowerButtonSpacing = 2.5f;
             h.VRPowerHelpText = power;
             h.MapNameText = Text("Map Name", d, "", 0f, 1f, 0f);
@@ -488,7 +514,7 @@ public static class GameScenes
         Prefab("Prefabs/UI/Gamepad Help", go =>
         {
             foreach (eXboxControl k in Enum.GetValues(typeof(eXboxControl)))
-                Add<UIControlHelp>(Obj("Help " + k, go.transform, 0f, -0.3f * (int)k, 0f), h => h.Control = k);
+                Add<UIControlHelp>(Obj("Help " + k, go.transform, 0f, -0.03f * (int)k, 0f), h => h.Control = k);
             go.AddComponent<UIGamepadHelp>();
         });
         Prefab("Prefabs/UI/Ingame Medal Award", go =>
@@ -544,7 +570,9 @@ public static class GameScenes
                 p.PlacementLinks = Enum.GetValues(typeof(eTowerType)).Cast<eTowerType>()
                     .Select(t => new CPlacementLink { TowerType = t, HoloObject = Obj("Holo " + t, go.transform) }).ToArray();
                 foreach (CPlacementLink l in p.PlacementLinks) l.HoloObject.AddComponent<MeshRenderer>();
-                p.TowerInfoObject = Obj("Tower Info", go.transform, 0f, 2f, 0f);
+                // The reticle grows with its distance to the head, so its panel is laid out a tenth as large, just above the socket.
+                p.TowerInfoObject = Obj("Tower Info", go.transform, 0f, 0.12f, 0f);
+                p.TowerInfoObject.transform.localScale = Vector3.one * 0.1f;
                 p.TowerNameText = Text("Tower Name", p.TowerInfoObject.transform);
                 p.TowerCostText = Text("Tower Cost", p.TowerInfoObject.transform, "", 0f, -0.4f, 0f);
                 p.GamepadHelpObject = Text("Build Help", p.TowerInfoObject.transform, "A: build", 0f, -0.8f, 0f).gameObject;
@@ -591,6 +619,18 @@ public static class GameScenes
                 b.HoveredLabel = Text("Hover Label", b.HoveredObject.transform, "", 0f, 0.5f, 0f);
             }, "ConfirmLabel,ConfirmObject,MainTextLabel");
         });
+        foreach (string t in Towers)
+            Prefab("Prefabs/UI/Tower Visual " + t.Replace("Tower", ""), go =>
+            {
+                go.AddComponent<MeshFilter>();
+                Add<UITowerVisual>(go, v =>
+                {
+                    v.TowerVisualDefault = new Mesh { name = t + " default" };
+                    v.TowerVisualHovered = new Mesh { name = t + " hovered" };
+                    v.TowerVisualSelected = new Mesh { name = t + " selected" };
+                    v.TowerVisualSelectedHovered = new Mesh { name = t + " selected hovered" };
+                });
+            });
         Prefab("Prefabs/UI/Tower Info", go => Add<UIProtoTowerDetails>(go));
         Prefab("Prefabs/UI/Vehicle Info", go => Add<UIProtoVehicleDetails>(go));
         foreach (string map in Maps)

@@ -249,7 +249,7 @@ public class GameJobTests : IDisposable
     }
 
     [Fact]
-    public void Job15_a_won_map_gives_a_medal_and_unlocks_the_next_and_a_new_start_loads_them()
+    public void Job15_a_won_map_gives_a_medal_and_unlocks_the_next_and_a_new_start_loads_them_to_play_map2()
     {
         string profile = Launch();
         EngineHost.RunFor(5f);
@@ -262,8 +262,25 @@ public class GameJobTests : IDisposable
         Assert.Equal(eMedal.Silver, Player.ProgressionElement.GetMedalForMapProtoName("Map1"));
         Assert.True(Player.ProgressionElement.IsMapUnlocked("Map2"));
         Tap(InputControlType.RightBumper);
-        Tap(InputControlType.RightBumper);
+        EngineHost.RunFor(1f);
+        Use("Next Map");
         Assert.Equal(1, HubController.Instance.CurrentlySelectedMapID);
+
+        EngineHost.RunFor(1f);
+        LookAt(GameObject.Find("Pedestal Map2"));
+        Tap(InputControlType.Action1);
+        EngineHost.RunFor(3.5f);
+        Tap(InputControlType.Start);
+        foreach (int i in new[] { 1, 2, 4, 5 })
+        {
+            LookAt(GameObject.Find("Socket" + i));
+            Assert.True(GameObject.Find("Socket" + i + "/Selectable").GetComponent<Selectable>().Selected, "Socket" + i);
+        }
+        Tap(InputControlType.LeftBumper);
+        Use("Socket4");
+        Assert.Equal("ChargerTower", GameObject.Find("Socket4").GetComponent<TowerSocket>().Tower.GetProto().Name);
+        Tap(InputControlType.Start);
+        Assert.True(RunUntil(() => GameObject.Find("FX shockwave(Clone)") != null, 30f));
     }
 
     [Fact]
@@ -272,7 +289,12 @@ public class GameJobTests : IDisposable
         Launch();
         EngineHost.RunFor(5f);
         EnterMap1();
-        Use("Socket4");
+        LookAt(GameObject.Find("Socket4"));
+        EngineHost.RunFor(1.1f);
+        Transform head = GameObject.Find("Camera Center").transform;
+        Vector3 panel = GameObject.Find("Socket4/Selectable/Placement Reticle(Clone)/Tower Info/Tower Cost").transform.position;
+        Assert.InRange(Vector3.Angle(head.forward, panel - head.position), 0f, 15f);
+        Tap(InputControlType.Action1);
         Assert.Contains("-100", Object.FindObjectsOfType<UIFlyout>().Select(f => f.AmountTextLabel.text));
         EngineHost.RunFor(0.6f);
         Assert.Equal("200", Text("HUD/Displays/Credits/CurrencyText"));
@@ -285,6 +307,13 @@ public class GameJobTests : IDisposable
         Assert.Equal(Credits.ToString(), Text("HUD/Displays/Credits/CurrencyText"));
         Assert.Equal("2", Text("HUD/Displays/Waves/Visual/Current Wave"));
         Assert.Equal("3", Text("HUD/Displays/Waves/Visual/Max Waves"));
+
+        MeshFilter missile = GameObject.Find("Tower Visual Missile(Clone)").GetComponent<MeshFilter>();
+        Assert.Equal("MissileTower default", missile.sharedMesh.name);
+        LookAt(missile.gameObject);
+        Assert.Equal("MissileTower hovered", missile.sharedMesh.name);
+        Tap(InputControlType.Action1);
+        Assert.Equal("MissileTower selected hovered", missile.sharedMesh.name);
     }
 
     [Fact]
@@ -307,7 +336,7 @@ public class GameJobTests : IDisposable
         EngineHost.RunFor(3f);
         Tap(InputControlType.Start);
         Key(KeyCode.Escape);
-        Assert.NotNull(GameObject.Find("Exit Prompt"));
+        Assert.Equal("Camera Center", GameObject.Find("Exit Prompt").transform.parent.parent.name);
         Key(KeyCode.Escape);
         EngineHost.Frame();
         Assert.Null(CGame.Instance.CurrentMap);
@@ -315,7 +344,7 @@ public class GameJobTests : IDisposable
     }
 
     [Fact]
-    public void Job18_scene_helpers_rotate_unparent_reveal_text_and_self_destruct()
+    public void Job18_scene_helpers_rotate_unparent_reveal_text_announce_waves_and_self_destruct()
     {
         Launch();
         EngineHost.RunFor(5f);
@@ -336,6 +365,7 @@ public class GameJobTests : IDisposable
         Assert.Equal(intro.text.Length, intro.maxVisibleCharacters);
 
         Tap(InputControlType.Start);
+        Assert.NotNull(GameObject.Find("Land Spawner/Incoming/Visual"));
         Use("Socket4");
         Use("Socket4");
         Use("Socket4");
@@ -343,5 +373,11 @@ public class GameJobTests : IDisposable
         Assert.NotNull(fx);
         EngineHost.RunFor(1.1f);
         Assert.False(fx.activeSelf);
+
+        Tap(InputControlType.Start);
+        Material light = GameObject.Find("Land Goal/Warning/LightRenderer").GetComponent<Renderer>().material;
+        Color lit = light.GetColor(Shader.PropertyToID("_Color"));
+        EngineHost.RunFor(0.2f);
+        Assert.NotEqual(lit, light.GetColor(Shader.PropertyToID("_Color")));
     }
 }

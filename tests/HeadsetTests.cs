@@ -209,10 +209,6 @@ public class HeadsetTests
         settings.fieldOfView = 100f;
         settings.solidColor = Color.red;
         settings.clearFlags = CameraClearFlags.SolidColor;
-        SetParentToGalvorioCameraCenterOnStart follow = new GameObject("Follow").AddComponent<SetParentToGalvorioCameraCenterOnStart>();
-        follow.hvrCameraGameObject = rig.transform;
-        follow.targetChild = new GameObject("Reticle").transform;
-        follow.targetChild.position = new Vector3(1f, 2f, 3f);
         EngineHost.Frame();
 
         Assert.Equal(0.05f, HVRPluginCore.nearClipPlane);
@@ -220,7 +216,5 @@ public class HeadsetTests
         Camera[] cameras = rig.GetComponentsInChildren<Camera>();
         Assert.Equal(3, cameras.Length);
         Assert.All(cameras, c => Assert.True(c.fieldOfView == 100f && c.backgroundColor == Color.red));
-        Assert.Equal("Camera Center", follow.targetChild.parent.name);
-        Assert.Equal(Vector3.zero, follow.targetChild.localPosition);
     }
 }
