@@ -5,13 +5,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float fieldOfView = 60f;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
         internal float aspect { get { return (float)pixelWidth / pixelHeight; } }
@@ -72,7 +71,6 @@ namespace UnityEngine
     {
         Dictionary<int, Vector4> values = new Dictionary<int, Vector4>();
         public Shader shader;
-        Material() { }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; name = source.name; values = new Dictionary<int, Vector4>(source.values); }
         internal override Object Dup() { var m = new Material(this); return m; }

@@ -5,12 +5,10 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public int fontSize = 14;
-        public Color color = Color.black;
     }
 
     public class Image : MonoBehaviour
     {
         public Texture mainTexture = new Texture2D { name = "UnityWhite" };
-        public Color color = Color.white;
     }
 }
