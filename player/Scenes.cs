@@ -308,8 +308,8 @@ public static class GameScenes
                 m.MapDisplayNameComponent = Text("Map Name", m.UIRootObject.transform, "", 0f, 1.5f, 0f);
                 m.MainSelectable = Sel<Selectable>(mapSelectables[id].transform, "Launch", 1f, "LaunchMap=Launch");
                 m.MainSelectable.ShowGamepadHelp = true;
-                // Gaze buttons beside the launch one hand their commands on to the pedestal's handler.
-                foreach (string c in new[] { "Previous Map:-2.5:SelectPreviousMap", "Next Map:2.5:SelectNextMap" })
+                // Gaze buttons beside the launch one, towards the maps on either side, hand their commands on to the pedestal's handler.
+                foreach (string c in new[] { "Previous Map:-2.5:SelectPreviousMap", "Next Map:2.5:SelectNextMap" }.Where(c => c[0] == 'N' ? id < Maps.Length - 1 : id > 0))
                 {
                     Selectable arrow = Sel<Selectable>(mapSelectables[id].transform, c.Split(':')[0], 0.5f, c.Split(':')[2]);
                     arrow.transform.localPosition = new Vector3(float.Parse(c.Split(':')[1]), 0f, 0f);

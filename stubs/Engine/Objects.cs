@@ -81,8 +81,7 @@ namespace UnityEngine
         {
             if (type == typeof(RectTransform) && !(tr is RectTransform)) return SwapToRect();
             foreach (RequireComponent rq in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { rq.m_Type0, rq.m_Type1, rq.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                if (GetComponent(rq.m_Type0) == null) AddComponent(rq.m_Type0);
             var c = AddRaw(type);
             if (c is MonoBehaviour mb && activeInHierarchy) EngineHost.Activate(mb);
             return c;
@@ -247,7 +246,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
     }
 }

@@ -83,13 +83,8 @@ namespace UnityEngine
         }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) { Turn(Quaternion.Euler(eulers), relativeTo); }
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) { Turn(Quaternion.AngleAxis(angle, axis), relativeTo); }
-        void Turn(Quaternion q, Space relativeTo)
-        {
-            if (relativeTo == Space.Self) localRotation = lr * q;
-            else rotation = q * rotation;
-        }
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) { localRotation = lr * Quaternion.Euler(eulers); }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) { localRotation = lr * Quaternion.AngleAxis(angle, axis); }
 
         public Matrix4x4 localToWorldMatrix
         {
