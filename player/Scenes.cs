@@ -309,12 +309,13 @@ public static class GameScenes
                 m.MainSelectable = Sel<Selectable>(mapSelectables[id].transform, "Launch", 1f, "LaunchMap=Launch");
                 m.MainSelectable.ShowGamepadHelp = true;
                 // Gaze buttons beside the launch one, towards the maps on either side, hand their commands on to the pedestal's handler.
-                foreach (string c in new[] { "Previous Map:-2.5:SelectPreviousMap", "Next Map:2.5:SelectNextMap" }.Where(c => c[0] == 'N' ? id < Maps.Length - 1 : id > 0))
+                foreach (var (name, x, command) in new[] { ("Previous Map", -2.5f, "SelectPreviousMap"), ("Next Map", 2.5f, "SelectNextMap") })
                 {
-                    Selectable arrow = Sel<Selectable>(mapSelectables[id].transform, c.Split(':')[0], 0.5f, c.Split(':')[2]);
-                    arrow.transform.localPosition = new Vector3(float.Parse(c.Split(':')[1]), 0f, 0f);
-                    Text("Label", arrow.transform, c.Split(':')[0]);
-                    arrow.SelectableActivatedHandler += (sel, command) => m.MainSelectable.SelectableActivatedHandler(sel, command);
+                    if (x < 0f ? id == 0 : id == Maps.Length - 1) continue;
+                    Selectable arrow = Sel<Selectable>(mapSelectables[id].transform, name, 0.5f, command);
+                    arrow.transform.localPosition = new Vector3(x, 0f, 0f);
+                    Text("Label", arrow.transform, name);
+                    arrow.SelectableActivatedHandler += (sel, c) => m.MainSelectable.SelectableActivatedHandler(sel, c);
                 }
                 m.MedalObject = Obj("Medal", ped.transform, 0f, 1f, 0f);
                 m.MedalRenderer = m.MedalObject.AddComponent<MeshRenderer>();

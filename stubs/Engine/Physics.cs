@@ -21,7 +21,7 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         // The body's transform when the collider belongs to one, else the collider's.
-        public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider?.transform; } }
+        public Transform transform { get { var body = rigidbody; return body != null ? body.transform : collider?.transform; } }
         public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
