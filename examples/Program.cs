@@ -132,6 +132,9 @@ class Example : BluetoothAdapter.ILeScanCallback, IBluetoothGattCallback
 
         Console.WriteLine("control out: " + connection.ControlTransfer(0x40, 0x09, 0x0200, 0, new byte[] { 7 }, 1, 1000) + " bytes, device got request "
             + gadget.ControlRequests[0].Request + " value " + gadget.ControlRequests[0].Value.ToString("x4"));
+        bulkIn.Send(0x42, 0x43);
+        byte[] answer = new byte[4];
+        Console.WriteLine("bulk in: " + connection.BulkTransfer(intf.bulkIn, answer, answer.Length, 1000) + " bytes, buffer " + BitConverter.ToString(answer));
         Console.WriteLine("released: " + connection.ReleaseInterface(intf));
         connection.Close();
         Sim.Phone.Detach(gadget);

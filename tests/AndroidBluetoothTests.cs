@@ -52,6 +52,8 @@ public class AndroidBluetoothTests
         Assert.True(adapter.IsEnabled());
         Assert.Equal(new[] { "Band AA:BB:CC:DD:EE:01" }, adapter.GetBondedDevices().Select(d => d.GetName() + " " + d.GetAddress()));
         Assert.Equal("Pad", adapter.GetRemoteDevice("AA:BB:CC:DD:EE:02").GetName());
+        for (int i = 0; i < 600; i++) // each call frees its JNI local references
+            adapter.GetRemoteDevice("AA:BB:CC:DD:EE:02");
     }
 
     [Fact]

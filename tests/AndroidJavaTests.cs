@@ -43,7 +43,9 @@ public class AndroidJavaTests
 
         UUID uuid = UUID.FromString(Text);
         Assert.True(uuid.unityPtr.Call<bool>("equals", UUID.FromString(Text.ToUpper()).unityPtr));
-        Assert.Equal(new byte[5], ByteBuffer.Allocate(5).Clear().Array());
+        ByteBuffer buffer = ByteBuffer.AllocateDirect(5);
+        for (int i = 0; i < 600; i++) // each call frees its JNI local reference
+            Assert.Equal(new byte[5], buffer.Clear().Array());
 
         int ranOn = 0;
         NativeThread thread = new NativeThread(() => ranOn = Environment.CurrentManagedThreadId);

@@ -41,6 +41,12 @@ public class AndroidUsbTests
             Assert.Equal(new byte[] { 1, 2, 3 }, bulkOut.Received[0]);
             Assert.Equal(2, connection.ControlTransfer(0x21, 0x22, 3, 0, new byte[] { 5, 6 }, 2, 100));
             Assert.Equal(new byte[] { 5, 6 }, gadget.ControlRequests[0].Data);
+            byte[] read = new byte[3];
+            bulkIn.Send(7, 8);
+            Assert.Equal(2, connection.BulkTransfer(intf.bulkIn, read, 1, 2, 100));
+            gadget.Control.Send(1, 2);
+            Assert.Equal(2, connection.ControlTransfer(0x80, 6, 0x100, 0, read, 2, 100));
+            Assert.Equal(new byte[] { 1, 2, 8 }, read);
 
             bulkIn.Send(4, 5);
             ByteBuffer buffer = ByteBuffer.Allocate(4);

@@ -174,6 +174,7 @@ namespace Android.Bluetooth
             // value until the next such call.
             s_Args1[0].l = AndroidJNI.NewStringUTF(address);
             IntPtr deviceId = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetRemoteDevice, s_Args1);
+            AndroidJNI.DeleteLocalRef(s_Args1[0].l);
 
             // The raw call returns a null pointer when the Java method returned null. In that case
             // no wrapper is built.
@@ -184,6 +185,7 @@ namespace Android.Bluetooth
             else
             {
                 device = new BluetoothDevice(CreateAndroidJavaObject(deviceId));
+                AndroidJNI.DeleteLocalRef(deviceId);
             }
             return device;
         }
@@ -479,6 +481,7 @@ namespace Android.Bluetooth
             else
             {
                 service = new BluetoothGattService(CreateAndroidJavaObject(deviceId));
+                AndroidJNI.DeleteLocalRef(deviceId);
             }
             return service;
         }
@@ -700,6 +703,7 @@ namespace Android.Bluetooth
             else
             {
                 characteristic = new BluetoothGattCharacteristic(CreateAndroidJavaObject(deviceId));
+                AndroidJNI.DeleteLocalRef(deviceId);
             }
 
             return characteristic;

@@ -84,12 +84,12 @@ namespace Android
 				/// Returns the Android result, a byte count on success or a negative value on
 				/// failure. Check it before trusting buffer contents.
 				/// </summary>
-				public int BulkTransfer(AndroidJavaObject endpoint, byte[] buffer, int offset, int length, int timeout) { return m_SealedPtr.Call<int>("bulkTransfer", endpoint, buffer, offset, length, timeout); }
-				public int BulkTransfer(AndroidJavaObject endpoint, byte[] buffer, int length, int timeout) {  return m_SealedPtr.Call<int>("bulkTransfer", endpoint, buffer, length, timeout); }
+				public int BulkTransfer(AndroidJavaObject endpoint, byte[] buffer, int offset, int length, int timeout) { return Transfer("bulkTransfer", "(Landroid/hardware/usb/UsbEndpoint;[BIII)I", buffer, 1, new jvalue { l = endpoint.GetRawObject() }, new jvalue(), new jvalue { i = offset }, new jvalue { i = length }, new jvalue { i = timeout }); }
+				public int BulkTransfer(AndroidJavaObject endpoint, byte[] buffer, int length, int timeout) {  return Transfer("bulkTransfer", "(Landroid/hardware/usb/UsbEndpoint;[BII)I", buffer, 1, new jvalue { l = endpoint.GetRawObject() }, new jvalue(), new jvalue { i = length }, new jvalue { i = timeout }); }
 				public bool ClaimInterface(UsbInterface intf, bool force) {  return m_SealedPtr.Call<bool>("claimInterface", intf.m_SealedPtr, force); }
 				public void Close() {  m_SealedPtr.Call("close"); }
-				public int ControlTransfer(int requestType, int request, int value, int index, byte[] buffer, int offset, int length, int timeout) {  return m_SealedPtr.Call<int>("controlTransfer", requestType, request, value, index, buffer, offset, length, timeout); }
-				public int ControlTransfer(int requestType, int request, int value, int index, byte[] buffer, int length, int timeout) {  return m_SealedPtr.Call<int>("controlTransfer", requestType, request, value, index, buffer, length, timeout); }
+				public int ControlTransfer(int requestType, int request, int value, int index, byte[] buffer, int offset, int length, int timeout) {  return Transfer("controlTransfer", "(IIII[BIII)I", buffer, 4, new jvalue { i = requestType }, new jvalue { i = request }, new jvalue { i = value }, new jvalue { i = index }, new jvalue(), new jvalue { i = offset }, new jvalue { i = length }, new jvalue { i = timeout }); }
+				public int ControlTransfer(int requestType, int request, int value, int index, byte[] buffer, int length, int timeout) {  return Transfer("controlTransfer", "(IIII[BII)I", buffer, 4, new jvalue { i = requestType }, new jvalue { i = request }, new jvalue { i = value }, new jvalue { i = index }, new jvalue(), new jvalue { i = length }, new jvalue { i = timeout }); }
 				public int GetFileDescriptor() {  return m_SealedPtr.Call<int>("getFileDescriptor"); }
 				public byte[] GetRawDescriptors() {  return m_SealedPtr.Call<byte[]>("getRawDescriptors"); }
 				public string GetSerial() {  return m_SealedPtr.Call<string>("getSerial"); }
@@ -99,6 +99,24 @@ namespace Android
 				/// Unity's main thread.
 				/// </summary>
 				public UsbRequest RequestWait() {  return new UsbRequest(m_SealedPtr.Call<AndroidJavaObject>("requestWait")); }
+
+				/// <summary>
+				/// Calls a transfer with a Java array made from buffer in args[slot], then copies that
+				/// array back, so the bytes an IN transfer reads reach buffer. A null buffer goes to
+				/// Java as null.
+				/// </summary>
+				int Transfer(string method, string signature, byte[] buffer, int slot, params jvalue[] args)
+				{
+					if (buffer != null)
+						args[slot].l = AndroidJNI.ToByteArray(buffer);
+					int result = AndroidJNI.CallIntMethod(m_RawPtr, AndroidJNI.GetMethodID(m_SealedPtr.GetRawClass(), method, signature), args);
+					if (buffer != null)
+					{
+						System.Array.Copy(AndroidJNI.FromByteArray(args[slot].l), buffer, buffer.Length);
+						AndroidJNI.DeleteLocalRef(args[slot].l);
+					}
+					return result;
+				}
 			}
 
 

@@ -9,6 +9,7 @@ namespace UnityEngine
 
     public struct jvalue
     {
+        public int i;
         public IntPtr l;
     }
 
@@ -122,33 +123,56 @@ namespace UnityEngine
         public static IntPtr GetMethodID(IntPtr clazz, string name, string sig)
         {
             Type type = ((JClass)Jvm.Deref(clazz)).type;
-            int count = 0;
-            for (int i = 1; sig[i] != ')'; i++, count++)
+            string kinds = "";
+            for (int i = 1; sig[i] != ')'; i++)
             {
+                kinds += sig[i];
                 while (sig[i] == '[')
                     i++;
                 if (sig[i] == 'L')
                     i = sig.IndexOf(';', i);
             }
             foreach (MethodInfo m in type.GetMethods())
-                if (m.Name == name && m.GetParameters().Length == count)
-                    return Jvm.Ref(new JMethod(name, count));
+                if (m.Name == name && m.GetParameters().Length == kinds.Length)
+                    return Jvm.Ref(new JMethod(name, kinds));
             return IntPtr.Zero;
         }
 
-        public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args)
+        static object Call(IntPtr obj, IntPtr methodID, jvalue[] args)
         {
             object target = Jvm.Deref(obj);
             JMethod method = (JMethod)Jvm.Deref(methodID);
-            object[] javaArgs = new object[method.argCount];
+            object[] javaArgs = new object[method.kinds.Length];
             for (int i = 0; i < javaArgs.Length; i++)
-                javaArgs[i] = Jvm.Deref(args[i].l);
-            return Jvm.Ref(Jvm.Call(target.GetType(), target, method.name, javaArgs));
+                javaArgs[i] = method.kinds[i] == 'I' ? args[i].i : Jvm.Deref(args[i].l);
+            return Jvm.Call(target.GetType(), target, method.name, javaArgs);
+        }
+
+        /// <summary>The result is a local reference: the caller frees it with DeleteLocalRef.</summary>
+        public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args)
+        {
+            return Jvm.LocalRef(Call(obj, methodID, args));
+        }
+
+        public static int CallIntMethod(IntPtr obj, IntPtr methodID, jvalue[] args)
+        {
+            return (int)Call(obj, methodID, args);
+        }
+
+        public static void DeleteLocalRef(IntPtr obj)
+        {
+            Jvm.DeleteLocalRef(obj);
+        }
+
+        /// <summary>A new Java array holding a copy of the bytes, as a local reference.</summary>
+        public static IntPtr ToByteArray(byte[] array)
+        {
+            return Jvm.LocalRef(array.Clone());
         }
 
         public static IntPtr NewStringUTF(string bytes)
         {
-            return Jvm.Ref(bytes);
+            return Jvm.LocalRef(bytes);
         }
 
         public static byte[] FromByteArray(IntPtr array)

@@ -48,6 +48,8 @@ namespace JavaSide
         ByteBuffer(int capacity) { m_Array = new byte[capacity]; }
 
         public static ByteBuffer allocate(int capacity) { return new ByteBuffer(capacity); }
+        /// <summary>On Android a direct buffer has a backing array too.</summary>
+        public static ByteBuffer allocateDirect(int capacity) { return new ByteBuffer(capacity); }
         public byte[] array() { return m_Array; }
         public ByteBuffer clear() { m_Position = 0; return this; }
 

@@ -73,9 +73,10 @@ namespace JavaSide
     sealed class JMethod
     {
         public readonly string name;
-        public readonly int argCount;
+        /// <summary>Each parameter's first signature letter: 'I' is passed as jvalue.i, the rest as jvalue.l.</summary>
+        public readonly string kinds;
 
-        public JMethod(string name, int argCount) { this.name = name; this.argCount = argCount; }
+        public JMethod(string name, string kinds) { this.name = name; this.kinds = kinds; }
     }
 
     static class Jvm
@@ -100,6 +101,22 @@ namespace JavaSide
                 }
                 return handle;
             }
+        }
+
+        /// <summary>The local references that raw calls handed to this thread and DeleteLocalRef has not freed; JNI's table holds 512.</summary>
+        [ThreadStatic] static int t_LocalRefs;
+
+        public static IntPtr LocalRef(object o)
+        {
+            if (o != null && ++t_LocalRefs > 512)
+                throw new Exception("JNI ERROR (app bug): local reference table overflow (max=512)");
+            return Ref(o);
+        }
+
+        public static void DeleteLocalRef(IntPtr handle)
+        {
+            if (handle != IntPtr.Zero)
+                t_LocalRefs--;
         }
 
         public static object Deref(IntPtr handle)

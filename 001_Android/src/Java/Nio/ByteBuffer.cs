@@ -27,7 +27,7 @@ namespace Java.Nio
         }
         public static ByteBuffer AllocateDirect(int capacity)
         {
-            return new ByteBuffer(s_SealedPtr.CallStatic<AndroidJavaObject>("allocate", capacity));
+            return new ByteBuffer(s_SealedPtr.CallStatic<AndroidJavaObject>("allocateDirect", capacity));
         }
 
 
@@ -52,12 +52,13 @@ namespace Java.Nio
             // Copies the Java array into a new managed array; later writes to the buffer are not
             // reflected in it.
             array = AndroidJNI.FromByteArray(ptr);
+            AndroidJNI.DeleteLocalRef(ptr);
             return array;
         }
         public ByteBuffer Clear()
         {
-            // The Java return value is ignored; this wrapper is returned so calls can be chained.
-            AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplClear, s_EmptyArgs);
+            // The Java return value is released; this wrapper is returned so calls can be chained.
+            AndroidJNI.DeleteLocalRef(AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplClear, s_EmptyArgs));
             return this;
         }
     }
