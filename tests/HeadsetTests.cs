@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 using GALBENIX;
 using UnityEngine;
@@ -89,6 +91,34 @@ public class HeadsetTests
     }
 
     [Fact]
+    public void Scene_json_keeps_quotes_brackets_and_far_coordinates()
+    {
+        HVRRenderMgrCore.CreateHVRCamera();
+        new GameObject("Dfx", typeof(HVRDfx));
+        Transform hud = new GameObject("Hud [1]").transform;
+        Transform panel = Make("Panel \"A\"", hud).transform;
+        Make("Say", panel, typeof(Text)).GetComponent<Text>().text = "say \"hi\" [x]\nnow \\o/";
+        hud.position = new Vector3(1234.5f, 0f, -2000f);
+        hud.rotation = Quaternion.Euler(0f, 90f, 0f);
+        CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            EngineHost.Frame();
+            JsonElement roots = JsonDocument.Parse(Ask("getAllGameObjects")).RootElement.GetProperty("GameObjects");
+            JsonElement hudNode = Node(roots, "Hud [1]");
+            JsonElement panelNode = Node(hudNode.GetProperty("child"), "Panel \"A\"");
+            Assert.Equal("say \"hi\" [x]\nnow \\o/", Node(panelNode.GetProperty("child"), "Say").GetProperty("text").GetString());
+            Assert.Equal("(1234.500,0.000,-2000.000)", hudNode.GetProperty("position").GetString());
+            Assert.Equal("(0.707,0.000,0.707,0.000)", hudNode.GetProperty("rotation").GetString());
+            Assert.Equal("(0,0.70710677,0,0.70710677)", hudNode.GetProperty("quaternion").GetString());
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
+
+    [Fact]
     public void Handler_hit_names_the_body_hit_by_the_controller_and_reports_misses()
     {
         new GameObject("Dfx", typeof(HVRDfx));
@@ -116,6 +146,20 @@ public class HeadsetTests
         EngineHost.Pause(true);
         Assert.Null(Ask("getHandlerHit"));
         EngineHost.Pause(false);
+        Assert.Equal("{\"error\":\"handler not found\"}", Ask("getHandlerHit"));
+    }
+
+    [Fact]
+    public void Request_waiting_when_the_app_pauses_gets_no_answer_instead_of_hanging()
+    {
+        new GameObject("Dfx", typeof(HVRDfx));
+        EngineHost.Frame();
+        Task<string> reply = Client.Request("getHandlerHit");
+        Thread.Sleep(100);
+        EngineHost.Pause(true);
+        try { Assert.True(reply.Wait(2000), "the request hangs while paused"); }
+        finally { EngineHost.Pause(false); Ask("getAllGameObjects"); }
+        Assert.Null(reply.Result);
         Assert.Equal("{\"error\":\"handler not found\"}", Ask("getHandlerHit"));
     }
 

@@ -1,6 +1,8 @@
 using HVRLogCore = GALBENIX.EVDELIALogCore;
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using GALBENIX;
 
 /// <summary>
@@ -26,6 +28,11 @@ public class HVRDfx : MonoBehaviour
     /// </summary>
     private static volatile bool getAll = false;
     private static volatile bool getHit = false;
+    /// <summary>
+    /// Set while the app is paused. Update does not run then, so a waiting caller stops waiting
+    /// and gets no reply (null).
+    /// </summary>
+    private static volatile bool paused = false;
     private static Camera leftCamera = null;
     private static Camera rightCamera = null;
     private static Camera singleCamera = null;
@@ -51,13 +58,13 @@ public class HVRDfx : MonoBehaviour
                 if (key.StartsWith("getAllGameObjects"))
                 {
                     getAll = true;
-                    // Blocks until Update has produced allString and cleared getAll. If Update
-                    // never runs, for example while the app is paused, this call does not return.
-                    while (getAll){/*wait for the scenes to load.*/}
+                    // Blocks until Update has produced allString and cleared getAll, or until the
+                    // app is paused, when Update does not run and the reply is null.
+                    while (getAll && !paused){/*wait for the scenes to load.*/}
 
                     // Take the result and reset the slot, so a later request cannot pick up a
                     // stale tree.
-                    string allGobj = allString;
+                    string allGobj = getAll ? null : allString;
                     allString = null;
                     HVRLogCore.LOGI(TAG, "allGobj:" + allGobj);
                     return allGobj;
@@ -70,9 +77,10 @@ public class HVRDfx : MonoBehaviour
                     hitString = key.Replace("getHandlerHit", "").Replace(" ", "");
                     getHit = true;
                     // Update overwrites hitString with the JSON result before clearing getHit.
-                    while (getHit){/*wait for the scenes to load.*/}
+                    // While paused the wait ends with getHit still set and the reply is null.
+                    while (getHit && !paused){/*wait for the scenes to load.*/}
 
-                    string handlerHit = hitString;
+                    string handlerHit = getHit ? null : hitString;
                     hitString = null;
                     HVRLogCore.LOGI(TAG, "handlerHit:" + handlerHit);
                     return handlerHit;
@@ -98,6 +106,13 @@ public class HVRDfx : MonoBehaviour
     /// </summary>
     private static string allString = null;
     private static string hitString = null;
+    /// <summary>
+    /// A child field whose array ToJson wrote as a quoted, escaped string ("child":"[...]"). The
+    /// match ends at the first unescaped quote, so quotes and brackets in names and texts are left
+    /// as they are; unquoteChild unescapes the array once.
+    /// </summary>
+    private static readonly Regex quotedChild = new Regex("\"child\":\"(\\[(?:[^\"\\\\]|\\\\.)*\\])\"");
+    private static readonly MatchEvaluator unquoteChild = m => "\"child\":" + Regex.Unescape(m.Groups[1].Value);
     // Use this for initialization
     void Start()
     {
@@ -215,6 +230,7 @@ public class HVRDfx : MonoBehaviour
     /// </summary>
     void OnApplicationPause(bool pauseStatus)
     {
+        paused = pauseStatus;
         if (pauseStatus)
         {
             UnregisterJsonCallback();
@@ -277,10 +293,10 @@ public class HVRDfx : MonoBehaviour
                 }
                 demo.GameObjects.Add(result);
             }
-            // child is a string holding a pre-built JSON array, so ToJson quotes it and escapes
-            // its inner quotes. These replacements unquote the array, unescape the quotes, and
-            // drop the empty child field that leaves carry.
-            string json = JsonUtility.ToJson(demo).Replace("\"[", "[").Replace("]\"","]").Replace("\\\"","\"").Replace(",\"child\":\"\"","");
+            // child is a string holding a pre-built JSON array, so ToJson quotes and escapes it.
+            // quotedChild puts each array back unquoted and unescaped, and the empty child field
+            // that leaves carry is dropped.
+            string json = quotedChild.Replace(JsonUtility.ToJson(demo), unquoteChild).Replace(",\"child\":\"\"","");
             return json;
         }
         catch(System.Exception e)
@@ -382,7 +398,7 @@ public class HVRDfx : MonoBehaviour
         item.child = "[";
         foreach (var t in list)
         {
-            item.child = item.child + JsonUtility.ToJson(t).Replace("\"[", "[").Replace("]\"", "]").Replace("\\\"", "\"").Replace(",\"child\":\"\"","");
+            item.child = item.child + quotedChild.Replace(JsonUtility.ToJson(t), unquoteChild).Replace(",\"child\":\"\"","");
             // IndexOf finds the first equal entry. The separator test depends on each ItemInfo
             // being a distinct reference.
             if (list.IndexOf(t) != list.Count - 1)
@@ -442,7 +458,7 @@ public class HVRDfx : MonoBehaviour
         item.position = vector2String(pos);
         Quaternion qua = go.gameObject.transform.rotation;
         // Listed as x,y,z,w. vector2String(Quaternion) used for rotation lists w,x,y,z instead.
-        item.quaternion = "(" + qua.x + "," + qua.y + "," + qua.z + "," + qua.w + ")";
+        item.quaternion = string.Format(CultureInfo.InvariantCulture, "({0},{1},{2},{3})", qua.x, qua.y, qua.z, qua.w);
         item.screenPos = vector2String(world2ScreenPos(pos));
         item.rotation = vector2String(go.rotation);
         item.visible = go.gameObject.activeInHierarchy.ToString();
@@ -484,20 +500,21 @@ public class HVRDfx : MonoBehaviour
 
     internal static string vector2String(Vector2 vec)
     {
-        // N3 means three decimals in the current culture's number format, so 1.5 becomes "1.500".
-        string res = string.Format("({0:N3},{1:N3})", vec.x, vec.y);
+        // F3 means three decimals with no group separators, and the invariant culture keeps the
+        // decimal point, so 1.5 becomes "1.500" and 1234.5 becomes "1234.500".
+        string res = string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3})", vec.x, vec.y);
         return res;
     }
 
     internal static string vector2String(Vector3 vec)
     {
-        string res = string.Format("({0:N3},{1:N3},{2:N3})", vec.x, vec.y, vec.z);
+        string res = string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3},{2:F3})", vec.x, vec.y, vec.z);
         return res;
     }
 
     internal static string vector2String(Quaternion qua)
     {
-        string res = string.Format("({0:N3},{1:N3},{2:N3},{3:N3})", qua.w, qua.x, qua.y, qua.z);
+        string res = string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3},{2:F3},{3:F3})", qua.w, qua.x, qua.y, qua.z);
         return res;
     }
 

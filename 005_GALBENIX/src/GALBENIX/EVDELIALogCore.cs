@@ -5,8 +5,8 @@ using UnityEngine.UI;
 namespace GALBENIX {
     public class EVDELIALogCore {
         /// <summary>
-        /// Stays null until GetAndroidLogClass runs on a non-Windows-editor platform. Every LOG
-        /// call before that throws inside its try and is reported through Debug.LogError instead.
+        /// Stays null until GetAndroidLogClass runs on Android. Every LOG call on Android before that
+        /// throws inside its try and is reported through Debug.LogError instead.
         /// </summary>
         private static AndroidJavaClass mAndroidJavaClass = null;
 
@@ -24,9 +24,8 @@ namespace GALBENIX {
         /// calls reuse it.
         /// </summary>
         public static void GetAndroidLogClass() {
-            // Only the Windows editor is skipped. Every other platform goes through the Java
-            // class.
-            if (Application.platform == RuntimePlatform.WindowsEditor) {
+            // Only Android has the Java class. Every other platform is skipped.
+            if (Application.platform != RuntimePlatform.Android) {
                 return;
             }
 
@@ -36,7 +35,7 @@ namespace GALBENIX {
         }
 
         public static void LOGI(string tag, string msg) {
-            if (Application.platform == RuntimePlatform.WindowsEditor) {
+            if (Application.platform != RuntimePlatform.Android) {
                 // In the editor the tag is dropped and only msg is printed.
                 Debug.Log(msg);
                 return;
@@ -51,7 +50,7 @@ namespace GALBENIX {
         }
 
         public static void LOGD(string tag, string msg) {
-            if (Application.platform == RuntimePlatform.WindowsEditor) {
+            if (Application.platform != RuntimePlatform.Android) {
                 Debug.Log(msg);
                 return;
             }
@@ -65,7 +64,7 @@ namespace GALBENIX {
         }
 
         public static void LOGW(string tag, string msg) {
-            if (Application.platform == RuntimePlatform.WindowsEditor) {
+            if (Application.platform != RuntimePlatform.Android) {
                 Debug.Log(msg);
                 return;
             }
@@ -79,7 +78,7 @@ namespace GALBENIX {
         }
 
         public static void LOGE(string tag, string msg) {
-            if (Application.platform == RuntimePlatform.WindowsEditor) {
+            if (Application.platform != RuntimePlatform.Android) {
                 // Errors keep their severity in the editor console.
                 Debug.LogError(msg);
                 return;
