@@ -32,6 +32,10 @@ public class GameRulesTests
         Assert.Equal(40u, Credits(player));
         player.AddCost(Cost(60));
         Assert.Equal(100u, Credits(player));
+
+        CCurrency five = new CCurrency(eCurrencyType.Credits, 5);
+        Assert.Equal(2u, (five - new CCurrency(eCurrencyType.Credits, 3)).Amount);
+        Assert.Equal(5u, (five - new CCurrency(eCurrencyType.Credits, 7)).Amount);
     }
 
     [Fact]
@@ -121,6 +125,70 @@ public class GameRulesTests
         Assert.False(player.Dead);
     }
 
+    [Fact]
+    public void An_immortal_ground_vehicle_still_dies_at_its_goal()
+    {
+        CPlayer player = GameData.Start();
+        Settings();
+        FlyoutManager flyouts = new GameObject("flyouts").AddComponent<FlyoutManager>();
+        flyouts.CurrencyFlyoutPrefab = flyouts.CloseCallBonusFlyoutPrefab = new GameObject("flyout");
+        CUnit truck = GameData.Unit("VehicleArmored");
+        truck.GetProto().EntityFlags.Add(eEntityFlag.Immortal);
+
+        truck.Die();
+        Assert.False(truck.Dead);
+        truck.OnReachedGoal();
+        Assert.True(truck.Dead);
+        Assert.Equal(player.GetMaxHealth() - 1f, player.GetHealth());
+    }
+
+    static void Step(CEntity entity, float seconds)
+    {
+        for (float t = 0f; t < seconds; t += EngineHost.FrameTime)
+        {
+            EngineHost.Frame();
+            entity.OnFixedUpdate();
+        }
+    }
+
+    [Fact]
+    public void A_move_ends_once_when_its_target_dies_and_an_arrival_can_start_the_next_move()
+    {
+        GameData.Start();
+        new GameObject("sim time", typeof(SimTime));
+        GameData.Prefabs("Prefabs/Drones/DroneHacker");
+        CEntity drone = CGame.Instance.SpawnEntity("DroneHacker", Vector3.zero, Quaternion.identity);
+        CEntity other = CGame.Instance.SpawnEntity("DroneHacker", new Vector3(0f, 0f, 50f), Quaternion.identity);
+        List<string> calls = new List<string>();
+        drone.Controller.FollowEntity(other, Vector3.up, reached => calls.Add("follow " + reached));
+        Step(drone, 0.5f);
+        other.Die();
+        Step(drone, 0.5f);
+        Vector3 stopped = drone.GetPosition();
+        Step(drone, 0.5f);
+        Assert.Equal(new[] { "follow False" }, calls);
+        Assert.Equal(stopped, drone.GetPosition());
+
+        drone.Controller.MoveTo(new Vector3(1f, 0f, 0f), reached =>
+        {
+            calls.Add("first");
+            drone.Controller.MoveTo(new Vector3(3f, 0f, 0f), next => calls.Add("second"));
+        });
+        Step(drone, 6f);
+        Assert.Equal(new[] { "follow False", "first", "second" }, calls);
+    }
+
+    [Fact]
+    public void A_projectile_leads_its_target_by_the_target_speed()
+    {
+        Vector3 launchDir = Vector3.zero;
+        Assert.True(CUtility.CalculateInterceptDirection(Vector3.zero, 5f, new Vector3(10f, 0f, 0f), Vector3.forward, 2f, ref launchDir));
+        float t = Mathf.Sqrt(100f / 21f);                // |(10, 0, 2t)| = 5t
+        Vector3 expected = new Vector3(10f, 0f, 2f * t).normalized;
+        Assert.Equal(expected.x, launchDir.x, 4);
+        Assert.Equal(expected.z, launchDir.z, 4);
+    }
+
     class Subject : IConditionQuery
     {
         public int Team;
@@ -182,22 +250,29 @@ public class GameRulesTests
         Assert.True(progress.WonTheGame());
     }
 
-    /// <summary>A profile of the given version with one map, Map2: unlocked, Bronze, endless score 1234 (from version 3).</summary>
-    static string WriteProfile(int version)
+    /// <summary>A profile of the given version with the given maps (else Map2): each unlocked, Bronze, endless score 1234
+    /// (from version 3); then the game-won panel seen (from version 4).</summary>
+    static string WriteProfile(int version, params string[] maps)
     {
         string path = Path.Combine(Application.persistentDataPath, CGame.ProfileFileName);
+        maps = maps.Length > 0 ? maps : new[] { "Map2" };
         using (ES2Writer writer = ES2Writer.Create(path))
         {
             writer.Write(version);
-            writer.Write(1);
-            writer.Write("Map2");
-            writer.Write("Map2");
-            writer.Write(true);
-            writer.Write(true);
-            writer.Write((int)eMedal.Bronze);
-            writer.Write(true);
-            if (version >= 3)
-                writer.Write(1234);
+            writer.Write(maps.Length);
+            foreach (string map in maps)
+            {
+                writer.Write(map);
+                writer.Write(map);
+                writer.Write(true);
+                writer.Write(true);
+                writer.Write((int)eMedal.Bronze);
+                writer.Write(true);
+                if (version >= 3)
+                    writer.Write(1234);
+            }
+            if (version >= 4)
+                writer.Write(true);
             writer.Save();
         }
         return path;
@@ -219,6 +294,17 @@ public class GameRulesTests
             player.Load(reader, 3);
         }
         Assert.Equal(1234, player.ProgressionElement.GetMapProgress("Map2").HighestEndlessScore);
+        Assert.True(player.ProgressionElement.SawGameWinPanel);
+    }
+
+    [Fact]
+    public void A_saved_map_the_game_no_longer_has_is_skipped_and_the_rest_loads()
+    {
+        GameData.Start();
+        WriteProfile(4, "Map2", "RemovedMap", "Map1");
+        CPlayer player = GameData.Start(Application.persistentDataPath);
+        Assert.Equal(eMedal.Bronze, player.ProgressionElement.GetMedalForMapProtoName("Map2"));
+        Assert.Equal(eMedal.Bronze, player.ProgressionElement.GetMedalForMapProtoName("Map1"));
         Assert.True(player.ProgressionElement.SawGameWinPanel);
     }
 }

@@ -6,9 +6,9 @@ using Xunit;
 [Collection("Engine")]
 public class GameWaveTests
 {
-    /// <summary>Two waves of plain enemies (two, then one; 1 s delay and interval; 2 s between waves).
-    /// The map's HUD is only needed while the map is cleaned up.</summary>
-    static CMap StartMap()
+    /// <summary>Two waves of plain enemies (two, then one; 1 s delay and interval; 2 s between waves),
+    /// the first wave's entries of the given proto type. The map's HUD is only needed while the map is cleaned up.</summary>
+    static CMap StartMap(string firstWaveProtoType = "CUnitProto")
     {
         GameData.Start();
         CUnitProto grunt = new CUnitProto { Name = "Grunt", EntityType = eEntityType.Hazard, PrefabName = "Grunt", StatElementProto = new CStatElementProto() };
@@ -20,7 +20,7 @@ public class GameWaveTests
         foreach (int count in new[] { 2, 1 })
         {
             CRDSWave wave = new CRDSWave { Count = count, SpawnDelay = 1f, SpawnInterval = 1f };
-            wave.Contents.Add(new CRDSEntity { ProtoName = grunt.Name, ProtoType = "CUnitProto" });
+            wave.Contents.Add(new CRDSEntity { ProtoName = grunt.Name, ProtoType = proto.Waves.Count == 0 ? firstWaveProtoType : "CUnitProto" });
             proto.Waves.Add(wave);
         }
         proto.WinConditions.Add(new CConditionAllEnemiesDefeatedProto());
@@ -79,5 +79,15 @@ public class GameWaveTests
         KillAll();
         Run(map, 0.1f);
         Assert.Equal(eMapState.Won, map.State);
+    }
+
+    [Fact]
+    public void A_wave_entry_of_no_unit_proto_type_spawns_nothing_and_the_next_wave_comes()
+    {
+        CMap map = StartMap("CNoSuchProto");
+
+        Run(map, 3f);
+        Assert.Equal(1, map.CurrentWaveIndex);
+        Assert.Equal(1, map.NumLivingSpawnedEnemies());
     }
 }

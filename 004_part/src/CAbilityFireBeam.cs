@@ -60,12 +60,16 @@ public class CAbilityFireBeam : CAbility {
 
     private Vector3 ComputeAveragedLaunchPosition() {
         Vector3 retVal = Vector3.zero;
+        int numLive = 0;
         for (int iBeam = 0; iBeam < mLaunchPoints.Count; ++iBeam) {
-            // Each position is divided by the count, so two launch points at x 0 and x 4 average
-            // to x 2.
-            retVal += mLaunchPoints[iBeam].LaunchOrigin.position / mLaunchPoints.Count;
+            // A launch point destroyed since casting is left out; two live launch points at x 0
+            // and x 4 average to x 2.
+            if (mLaunchPoints[iBeam].LaunchOrigin != null) {
+                retVal += mLaunchPoints[iBeam].LaunchOrigin.position;
+                numLive++;
+            }
         }
-        return retVal;
+        return numLive > 0 ? retVal / numLive : OwnerEntity.GetPosition();
     }
 
 
@@ -94,6 +98,7 @@ public class CAbilityFireBeam : CAbility {
                 launchPointInfo = OwnerEntity.GetCurrentLaunchPoint();
                 launchPointTransform = launchPointInfo.LaunchOrigin;
                 OwnerEntity.CycleLaunchPoint();
+                mLaunchPoints[ii] = launchPointInfo;
             }
 
             GameObject beamObject = TrashMan.spawn(CResourceCache.Load(GetProto().BeamPrefabName) as GameObject, launchPointTransform.position, Quaternion.LookRotation(mAimDirection));
@@ -113,9 +118,11 @@ public class CAbilityFireBeam : CAbility {
 
     //-------------------------------------------------------------------------------
     protected override void OnExecute() {
-        // The base call may finish and clean up first. The damage loop below still runs against
-        // the cleared beam data.
+        // The base call may finish and clean up first; then there is nothing left to damage with.
         base.OnExecute();
+        if (State != eAbilityState.Executing) {
+            return;
+        }
 
         UpdateAimDirection();
 

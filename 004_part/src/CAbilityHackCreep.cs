@@ -59,8 +59,8 @@ public class CAbilityHackCreep : CAbility
 
         // Only the first target is followed, while all targets are hacked on arrival.
         CEntity hackTarget = mTargets[0] as CEntity;
-        // The flag is cleared again in StartHacking, and only for targets still in the list at
-        // that point.
+        // The flag is cleared again in StartHacking, only for targets still in the list at that
+        // point, or when the pursuit fails.
         hackTarget.SetFlag(eEntityFlag.TargetedForHacking, true);
         // Hovers 4 units above the target. FollowResult handles the arrival and failure of every
         // movement stage.
@@ -105,6 +105,24 @@ public class CAbilityHackCreep : CAbility
         // Pursuit failed.
         else if (mHackStage == eHackStage.Pursuing || mHackStage == eHackStage.Hacking)
         {
+            // The mark set for the pursuit, or the protection StartHacking gave, is lifted again.
+            if (mHackStage == eHackStage.Pursuing)
+            {
+                (mTargets[0] as CEntity).SetFlag(eEntityFlag.TargetedForHacking, false);
+            }
+            else
+            {
+                for (int i = 0; i < mTargets.Count; ++i)
+                {
+                    CEntity targetEntity = mTargets[i] as CEntity;
+                    if (targetEntity != null && !targetEntity.Dead && !targetEntity.IsFlagSet(eEntityFlag.Boss))
+                    {
+                        targetEntity.SetFlag(eEntityFlag.Immortal, false);
+                        targetEntity.SetFlag(eEntityFlag.Untargetable, false);
+                    }
+                }
+            }
+
             mHackStage = eHackStage.Returning;
 
             DestroyEffectObjects();

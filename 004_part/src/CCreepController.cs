@@ -48,6 +48,7 @@ public class CCreepController : CEntityController {
     mCreepSpeedStat = ControlTarget.StatElement.GetStat<CStatSpeed>();
 
     ConfigureForPerf();
+    SetupAnimation();
   }
 
   public Vector3 GoalPosition {

@@ -56,8 +56,8 @@ public class CCurrency
     }
 
     /// <summary>
-    /// The operators return a new instance, so neither operand is changed. On a type mismatch the
-    /// left operand itself is returned.
+    /// The operators return a new instance, so neither operand is changed. On a type mismatch, or
+    /// when subtracting more than the left operand holds, the left operand itself is returned.
     /// </summary>
     public static CCurrency operator +(CCurrency c1, CCurrency c2)
     {
@@ -74,6 +74,11 @@ public class CCurrency
         if (c1.CurrencyType != c2.CurrencyType)
         {
             CLog.Error("currencies have mismatched types: {0} and {1}", c1.CurrencyType, c2.CurrencyType);
+            return c1;
+        }
+        if (c1.Amount < c2.Amount)
+        {
+            CLog.Error("can't subtract {0} from {1}", c2, c1);
             return c1;
         }
         return new CCurrency(c1.CurrencyType, (uint)(c1.Amount - c2.Amount));

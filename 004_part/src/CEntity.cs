@@ -244,11 +244,12 @@ public class CEntity : ISimTargeter, ISimTargetable, ICombatParticipant, ICondit
   }
 
   /// <summary>
-  /// Immortal entities ignore Die entirely, so Dead stays false and no handlers run.
+  /// Immortal entities ignore Die entirely, so Dead stays false and no handlers run, unless they
+  /// have reached the goal.
   /// </summary>
   public void Die()
   {
-    if (IsFlagSet(eEntityFlag.Immortal))
+    if (IsFlagSet(eEntityFlag.Immortal) && !mReachedGoal)
     {
       return;
     }
@@ -584,7 +585,7 @@ public class CEntity : ISimTargeter, ISimTargetable, ICombatParticipant, ICondit
     entityToAttach.ObjectLink.transform.localPosition = GetProto().DummyAttach;
     entityToAttach.ObjectLink.transform.localRotation = Quaternion.identity;
 
-    OnAttached(entityToAttach);
+    entityToAttach.OnAttached(this);
     
     return true;
   }

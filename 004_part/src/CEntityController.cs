@@ -44,8 +44,7 @@ public class CEntityController {
   }
 
   /// <summary>
-  /// Movement toward a point or entity; a dead target entity ends it with a false callback each
-  /// step while the target stays dead.
+  /// Movement toward a point or entity; a dead target entity ends it with one false callback.
   /// </summary>
   public virtual void OnFixedUpdate() {
     if (mMovingToPosition) {
@@ -58,6 +57,8 @@ public class CEntityController {
         }
 
         if (mTargetEntity.Dead) {
+          mMovingToPosition = false;
+          mTargetEntity = null;
           if (mMovementCallback != null) {
             mMovementCallback(false);
           }
@@ -116,11 +117,12 @@ public class CEntityController {
             mTargetEntity = null;
           }
 
+          // Set before the callback, so a new move the callback starts is not marked reached.
+          mReachedTarget = true;
+
           if (mMovementCallback != null) {
             mMovementCallback(true);
           }
-
-          mReachedTarget = true;
         }
       }
     }

@@ -143,12 +143,13 @@ public class CGameDB
         string filePath = Application.dataPath;
         try
         {
-            ZipFile zip = ZipFile.Read(filePath);
-
-            LoadFolderAndroid(zip, mDataPath, "/Abilities", ref AbilityProtos);
-            LoadFolderAndroid(zip, mDataPath, "/Entities", ref EntityProtos);
-            LoadFolderAndroid(zip, mDataPath, "/Maps", ref MapProtos);
-            LoadFolderAndroid(zip, mDataPath, "/LootTables", ref LootTableProtos);
+            using (ZipFile zip = ZipFile.Read(filePath))
+            {
+                LoadFolderAndroid(zip, mDataPath, "/Abilities", ref AbilityProtos);
+                LoadFolderAndroid(zip, mDataPath, "/Entities", ref EntityProtos);
+                LoadFolderAndroid(zip, mDataPath, "/Maps", ref MapProtos);
+                LoadFolderAndroid(zip, mDataPath, "/LootTables", ref LootTableProtos);
+            }
         }
         catch (ZipException zipEx)
         {
@@ -283,6 +284,7 @@ public class CGameDB
 
             reader.Close();
         }
+        fileWWW.Dispose();
     }
 
     /// <summary>

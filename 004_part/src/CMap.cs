@@ -522,11 +522,16 @@ public class CMap : IConditionQuery
     /// </summary>
     private void SpawnNextWaveEntity()
     {
+        if (mRDSEntitiesToSpawn.Count == 0)
+        {
+            return;
+        }
+
         CRDSEntity rdsEntity = mRDSEntitiesToSpawn[0];
         mRDSEntitiesToSpawn.RemoveAt(0);
 
         Vector3 formationOffset = Vector3.zero;
-        if (mFormationOffsets.Count > 0)
+        if (mFormationOffsets.Count > 0 && rdsEntity.ProtoName.CompareTo("VehicleAerialStandard") == 0)
         {
             formationOffset = mFormationOffsets[0];
             mFormationOffsets.RemoveAt(0);
@@ -535,6 +540,10 @@ public class CMap : IConditionQuery
         CRDSWave waveData = Proto.Waves[mCurrentWaveIndex];
 
         CEntityProto proto = CGame.GameDB.GetProto<CEntityProto>(rdsEntity.ProtoName);
+        if (proto == null)
+        {
+            return;
+        }
         eEntityMoveType moveType = proto.MoveType;
         CreepSpawner spawner = GetCreepSpawner(moveType, waveData.SpawnCategory);
         if (spawner == null)
@@ -589,6 +598,12 @@ public class CMap : IConditionQuery
             }
 
             spawner.OnSpawned();
+        }
+
+        if (entity == null)
+        {
+            CLog.Error("{0} of type {1} was not spawned", rdsEntity.ProtoName, rdsEntity.ProtoType);
+            return;
         }
 
         // A spawned entity with attached children is tracked through those children instead of

@@ -34,14 +34,15 @@ public static class CUtility
     public static bool CalculateInterceptDirection(Vector3 startPos, float ourSpeed, Vector3 targetPos, Vector3 targetDir, float targetSpeed, ref Vector3 launchDir)
     {
         //Quadratic Equation Terms
-        var a = Vector3.Dot(targetDir, targetDir) - ourSpeed * ourSpeed;
+        var targetVelocity = targetSpeed * targetDir;
+        var a = Vector3.Dot(targetVelocity, targetVelocity) - ourSpeed * ourSpeed;
         if (a == 0)
         {
             return false;
         }
-        // These are the terms of |targetPos - startPos + targetDir·t|² = (ourSpeed·t)², solved for
-        // the time t.
-        var b = 2f * Vector3.Dot(targetDir, targetPos - startPos);
+        // These are the terms of |targetPos - startPos + targetVelocity·t|² = (ourSpeed·t)², solved
+        // for the time t.
+        var b = 2f * Vector3.Dot(targetVelocity, targetPos - startPos);
         var c = Vector3.Dot(targetPos - startPos, targetPos - startPos);
 
         float t1 = 0, t2 = 0;
@@ -164,8 +165,8 @@ public static class CUtility
         {
             return;
         }
-        // The log line reads the parent's name, so the component needs a parent transform.
-        Debug.Log("<color=magenta>" + text + " on " + textComponent.transform.parent.name + "/" + textComponent.name + "</color>");
+        // The log line names the parent too, when there is one.
+        Debug.Log("<color=magenta>" + text + " on " + (textComponent.transform.parent != null ? textComponent.transform.parent.name + "/" : "") + textComponent.name + "</color>");
         textComponent.text = text;
     }
 }

@@ -125,14 +125,18 @@ public class CProgressionElement : CElement
     public void Load(ES2Reader reader, int version)
     {
         // Entries are rebuilt through GetMapProgress, so names without a map proto in the game DB
-        // come back null. That null is dereferenced by the following Load call. Load also wipes
-        // the Map1 unlock made in the constructor, so it must come from the saved data.
+        // come back null; their saved fields are read into a dropped entry. Load also wipes the
+        // Map1 unlock made in the constructor, so it must come from the saved data.
         mMapProgress.Clear();
         int mapProgressCount = reader.Read<int>();
         for (int i = 0; i < mapProgressCount; i++)
         {
             string mapName = reader.Read<string>();
             CMapProgress mapProgress = GetMapProgress(mapName);
+            if (mapProgress == null)
+            {
+                mapProgress = new CMapProgress();
+            }
             mapProgress.Load(reader, version);
         }
 

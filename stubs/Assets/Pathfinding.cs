@@ -49,7 +49,7 @@ namespace Pathfinding.Ionic.Zip
         public string FileName { get { return entry.FileName; } }
     }
 
-    public class ZipFile
+    public class ZipFile : IDisposable
     {
         readonly global::Ionic.Zip.ZipFile zip;
         ZipFile(global::Ionic.Zip.ZipFile zip) { this.zip = zip; }
@@ -69,5 +69,7 @@ namespace Pathfinding.Ionic.Zip
                 return list;
             }
         }
+
+        public void Dispose() { zip.Dispose(); }
     }
 }
