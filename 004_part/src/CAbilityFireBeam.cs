@@ -98,7 +98,6 @@ public class CAbilityFireBeam : CAbility {
                 launchPointInfo = OwnerEntity.GetCurrentLaunchPoint();
                 launchPointTransform = launchPointInfo.LaunchOrigin;
                 OwnerEntity.CycleLaunchPoint();
-                mLaunchPoints[ii] = launchPointInfo;
             }
 
             GameObject beamObject = TrashMan.spawn(CResourceCache.Load(GetProto().BeamPrefabName) as GameObject, launchPointTransform.position, Quaternion.LookRotation(mAimDirection));
