@@ -173,6 +173,33 @@ public class GameJobTests : IDisposable
     }
 
     [Fact]
+    public void Job11_back_with_the_stick_held_a_move_off_during_the_launch_fade_and_map1_first_chosen_without_a_medal()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        Tap(InputControlType.RightBumper);
+        Assert.Null(GameObject.Find("FX hub medal award(Clone)"));
+        Assert.False(Player.ProgressionElement.GetMapProgress("Map1").SawMedalHubVisuals);
+        EngineHost.RunFor(1f);
+
+        InputManager.ActiveDevice.SetControl(InputControlType.LeftStickX, 1f);
+        Key(KeyCode.Escape);
+        InputManager.ActiveDevice.SetControl(InputControlType.LeftStickX, 0f);
+        EngineHost.Frame();
+        Assert.Equal(-1, HubController.Instance.CurrentlySelectedMapID);
+        Tap(InputControlType.RightBumper);
+        Assert.Equal(0, HubController.Instance.CurrentlySelectedMapID);
+
+        EngineHost.RunFor(1f);
+        LookAt(GameObject.Find("Pedestal Map1"));
+        Tap(InputControlType.Action1);
+        EngineHost.RunFor(0.3f);
+        Tap(InputControlType.Action2);
+        EngineHost.RunFor(3.5f);
+        Assert.Equal("Map1", CGame.Instance.CurrentMap?.Proto.Name);
+    }
+
+    [Fact]
     public void Job12_map1_is_won_with_towers_bought_currency_dropped_and_health_lost_at_the_goal()
     {
         Launch();
@@ -180,6 +207,30 @@ public class GameJobTests : IDisposable
         WinMap1();
         Assert.InRange(Player.GetHealth(), 1f, 9f);
         Assert.Empty(Vehicles());
+    }
+
+    public class FixedSteps : MonoBehaviour
+    {
+        public readonly System.Collections.Generic.List<float> Steps = new System.Collections.Generic.List<float>();
+        void FixedUpdate() { Steps.Add(SimTime.deltaFixedTime); }
+    }
+
+    [Fact]
+    public void Job12_sim_time_steps_evenly_with_several_fixed_updates_a_frame_and_fast_forward_keeps_a_pause()
+    {
+        NoGame();
+        EngineHost.FrameTime = 0.05f;
+        new GameObject("SimTime", typeof(SimTime));
+        FixedSteps fixedSteps = new GameObject("Steps").AddComponent<FixedSteps>();
+        EngineHost.RunFor(0.5f);
+        Assert.All(fixedSteps.Steps.Skip(2), step => Assert.Equal(0.02f, step, 4));
+
+        SimTime.Pause();
+        SimTime.ToggleFastForward();
+        Assert.Equal(0f, Time.timeScale);
+        SimTime.Resume();
+        Assert.Equal(2f, Time.timeScale);
+        SimTime.Reset();
     }
 
     [Fact]
@@ -317,6 +368,23 @@ public class GameJobTests : IDisposable
     }
 
     [Fact]
+    public void Job16_a_credits_display_started_on_an_unchanged_amount_shows_it_and_a_second_hud_leaves_the_first()
+    {
+        Launch();
+        EngineHost.RunFor(5f);
+        EnterMap1();
+        UICurrencyDisplay credits = new GameObject("Credits Copy").AddComponent<UICurrencyDisplay>();
+        credits.CurrencyType = eCurrencyType.Credits;
+        credits.CurrencyText = credits.gameObject.AddComponent<TextMeshPro>();
+        EngineHost.Frame();
+        Assert.Equal("300", credits.CurrencyText.text);
+
+        UIHUDController hud = UIHUDController.Instance;
+        new GameObject("HUD Copy").AddComponent<UIHUDController>();
+        Assert.Same(hud, UIHUDController.Instance);
+    }
+
+    [Fact]
     public void Job17_back_button_confirms_quit_in_the_hub_and_leaves_a_map_and_the_launch_fades_the_camera()
     {
         Launch();
@@ -341,6 +409,40 @@ public class GameJobTests : IDisposable
         EngineHost.Frame();
         Assert.Null(CGame.Instance.CurrentMap);
         Assert.NotNull(HubController.Instance);
+    }
+
+    [Fact]
+    public void Job17_a_help_cycler_first_shown_long_after_startup_keeps_each_entry_for_its_duration()
+    {
+        Launch();
+        EngineHost.RunFor(30f);
+        Use("Planet/UIHub/MainPanel/Controls");
+        Transform controls = GameObject.Find("Planet/UIHub/Controls Panel").transform;
+        Func<string> shown = () => string.Join(",", Enumerable.Range(0, controls.childCount).Select(controls.GetChild)
+            .Where(c => c.name.EndsWith(" Controls") && c.gameObject.activeSelf).Select(c => c.name));
+        string first = shown();
+        for (int i = 0; i < 60; i++)
+        {
+            EngineHost.Frame();
+            Assert.Equal(first, shown());
+        }
+    }
+
+    [Fact]
+    public void Job18_detached_children_come_back_but_not_one_destroyed_while_detached()
+    {
+        NoGame();
+        GameObject missile = new GameObject("Missile");
+        GameObject trail = new GameObject("Trail", typeof(DetachHelper));
+        trail.transform.parent = missile.transform;
+        GameObject sparks = new GameObject("Sparks", typeof(DetachHelper));
+        sparks.transform.parent = missile.transform;
+        missile.AddComponent<AutoDetachChildren>().PreDisable();
+        missile.SetActive(false);
+        Object.DestroyImmediate(trail);
+        missile.SetActive(true);
+        Assert.Same(missile.transform, sparks.transform.parent);
+        Assert.Equal(1, missile.transform.childCount);
     }
 
     [Fact]

@@ -201,6 +201,17 @@ public class HeadsetTests
     }
 
     [Fact]
+    public void Input_manager_reads_a_single_controller()
+    {
+        HvrApi.Controllers[0].Connected = false;
+        new GameObject("Input", typeof(HVRInputManager));
+        EngineHost.Frame();
+        HvrApi.Controllers[1].SetButton(ButtonType.ButtonConfirm, true);
+        EngineHost.Frame();
+        Assert.True(HVRInputManager.IsConnected && HVRInputManager.ConfirmDown);
+    }
+
+    [Fact]
     public void Camera_settings_reach_the_eye_and_ui_cameras()
     {
         GameObject rig = HVRRenderMgrCore.CreateHVRCamera();

@@ -37,6 +37,11 @@ public class AutoDetachChildren : MonoBehaviour
     {
         for (int i = 0; i < mDetachHelpers.Count; i++)
         {
+            // A helper destroyed while it was detached has nothing left to put back.
+            if (mDetachHelpers[i] == null)
+            {
+                continue;
+            }
             mDetachHelpers[i].OnParentEnabled(transform);
             //particles can get instantly destroyed because they can be still simulating when the object is being set to true.
             mDetachHelpers[i].gameObject.SetActive(true);

@@ -19,6 +19,9 @@ public class CPlayerController : CEntityController {
   }
 
   public override void Cleanup() {
+    if (mWorldCursorObject != null) {
+      UnityEngine.Object.Destroy(mWorldCursorObject);
+    }
     base.Cleanup();
   }
 
@@ -178,7 +181,8 @@ public class CPlayerController : CEntityController {
       Vector3 targetVec = selectable.transform.position - t.position;
 
       float distToTarget = targetVec.sqrMagnitude;
-      float dotToTarget = Vector3.Dot(t.forward, targetVec.normalized);
+      // Clamped: rounding can put the dot of two unit vectors just past 1, where Acos gives NaN.
+      float dotToTarget = Mathf.Clamp(Vector3.Dot(t.forward, targetVec.normalized), -1f, 1f);
       float angleToTarget = Mathf.Acos(dotToTarget) * Mathf.Rad2Deg;
 
       float score = distToTarget * 1f + angleToTarget * angleToTarget * angleToTarget * 100f;

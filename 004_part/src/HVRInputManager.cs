@@ -56,8 +56,8 @@ public class HVRInputManager : MonoBehaviour
             Debug.Log("@@@ indices : " + indices[i]);
         }
 
-        // Takes the second valid index. This throws if fewer than two indices are returned.
-        controller = controllerHandle.GetControllerByIndex(indices[1]);
+        // Takes the last valid index: the second of two, or the only one of a single controller.
+        controller = indices.Length > 0 ? controllerHandle.GetControllerByIndex(indices[indices.Length - 1]) : null;
 
         if (controller == null)
         {

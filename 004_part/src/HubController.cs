@@ -244,6 +244,12 @@ switch (CurrentlySelectedMapID)
 
     private void ProcessMainMenuInput()
     {
+        // As on a map item, a released stick allows the next step; a step blocked on a map item
+        // (stick held while going back) would otherwise block every selection from here.
+        if (Mathf.Abs(InputManager.ActiveDevice.LeftStickX) < 0.1f)
+        {
+            mCanChangeSelection = true;
+        }
         if ( InputManager.ActiveDevice.LeftStickX > 0.1f || InputManager.ActiveDevice.RightBumper.WasPressed || Input.GetKeyDown(KeyCode.JoystickButton15) || Input.GetKeyDown(KeyCode.RightArrow))
         {
             SelectMapItem(0);

@@ -43,8 +43,8 @@ public class HubMapSelect : MonoBehaviour
 
     /// <summary>
     /// This flag guards the fade-out path in OnSelectableActivated, so a repeated LaunchMap command
-    /// starts only one pair of fades. It is set back to true only after LoadMap in
-    /// LaunchMapSequence. A launch that returns early, locked or not selected, leaves it false.
+    /// starts only one pair of fades. It is set back to true after LoadMap in LaunchMapSequence,
+    /// or at the end of the fade when no launch started.
     /// </summary>
     private bool isLaunchMapFinished = true;
     public OVRScreenFade LeftAnchor;
@@ -236,13 +236,24 @@ public class HubMapSelect : MonoBehaviour
     {
         if (command.CompareTo("LaunchMap") == 0 && isLaunchMapFinished)
         {
+            // A pedestal that is not selected, or is locked, only gets selected or refuses; the
+            // view is not faded for that.
+            if (!HubController.Instance.IsMapItemSelected(this) || !mMapUnlocked)
+            {
+                LaunchMapInternal(mMapMode);
+                return true;
+            }
             isLaunchMapFinished = false;
 
             // LaunchMapInternal runs only in the left eye's fade callback. The right fade is there
-            // only for the visual, so both eyes darken together.
+            // only for the visual, so both eyes darken together. The launch was chosen on this
+            // selected pedestal, so a move off it during the fade selects it back; should the
+            // launch still not start, a later command can launch again.
             LeftAnchor.StartCoroutine(LeftAnchor.FadeOut(() =>
             {
+                HubController.Instance.SelectMapItem(this);
                 LaunchMapInternal(mMapMode);
+                isLaunchMapFinished = !mIsLaunching;
             }));
             RightAnchor.StartCoroutine(RightAnchor.FadeOut(() =>
             {
@@ -365,14 +376,15 @@ public class HubMapSelect : MonoBehaviour
     #region Medal
 
     /// <summary>
-    /// When SawMedalHubVisuals is still false, this plays the award animation once. It then marks
-    /// the medal as seen and saves the profile, so the animation never replays.
+    /// When SawMedalHubVisuals is still false and there is a medal, this plays the award animation
+    /// once. It then marks the medal as seen and saves the profile, so the animation never replays.
     /// </summary>
     void SetMedal(CMapProgress mapProgress)
     {
         eMedal medal = mapProgress.Medal;
 
-        if (mapProgress.SawMedalHubVisuals)
+        // Without a medal there is nothing to award, and the award stays unseen for the first one.
+        if (mapProgress.SawMedalHubVisuals || medal == eMedal.None)
         {
             SetMedalMaterial(medal);
         }

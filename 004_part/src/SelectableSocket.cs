@@ -44,9 +44,14 @@ public class SelectableSocket : Selectable
 		}
 		mSellUpgradeReticleObject = SetupOrientedObject(SellUpgradeReticlePrefab);
 		mSellUpgradeReticleComponent = mSellUpgradeReticleObject.GetComponent<UISellUpgradeReticle>();
+	}
 
-		// Subscribed in Awake but removed in OnDisable, so after a disable and re-enable the
-		// handler stays unsubscribed.
+
+	// Subscribed in OnEnable, as it is removed in OnDisable, so a re-enabled socket still gets
+	// the unlock cost.
+	protected override void OnEnable()
+	{
+		base.OnEnable();
 		CGame.Instance.MapSetupCompleteHandler += OnMapSetupComplete;
 	}
 

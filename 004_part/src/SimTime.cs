@@ -82,10 +82,13 @@ public class SimTime : MonoBehaviour {
   }
 
   void FixedUpdate() {
-    float cachedValue = UnityEngine.Time.realtimeSinceStartup - mLastFixedRealtime;
+    // Each fixed step stands for mStartingFixedTime of real time (SetTimeScale scales Unity's step
+    // with the time scale); real time measured between fixed updates is all in the first of the
+    // several that Unity runs in one frame, and near zero in the others.
+    float cachedValue = mStartingFixedTime;
     mLastFixedRealtime = UnityEngine.Time.realtimeSinceStartup;
 
-    // update the fixed delta time from real time, scaled by the sim time scale
+    // update the fixed delta time from the real time step, scaled by the sim time scale
     deltaFixedTime = Mathf.Min(cachedValue * SimTime.timeScale, UnityEngine.Time.maximumDeltaTime * SimTime.timeScale);
   }
 
@@ -115,7 +118,10 @@ public class SimTime : MonoBehaviour {
     fastForward = !fastForward;
 
     mBaseTimeScale = fastForward == true ? 2.0f : 1.0f;
-    SetTimeScale(mBaseTimeScale);
+    // While paused the new speed waits for Resume.
+    if (!paused) {
+      SetTimeScale(mBaseTimeScale);
+    }
   }
 
   private static void SetTimeScale(float timeScale) {

@@ -66,6 +66,9 @@ public class TeletypeTMPro : MonoBehaviour
 			}
 		}
 
+		// The text info is only filled when the text is laid out, which has not happened yet when
+		// this runs from Start without a delay.
+		mTMProInstance.ForceMeshUpdate();
 		int currentVisible = 0;
 		// Example: 20 characters per second gives a 0.05 s interval.
 		float characterInterval = 1f / CharactersPerSecond;

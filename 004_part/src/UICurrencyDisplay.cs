@@ -24,8 +24,9 @@ public class UICurrencyDisplay : MonoBehaviour
 		if (currency != null)
 		{
 			// Starting everything at the current amount avoids a tween and sounds on the first
-			// frame.
+			// frame; the label is written here, as Update only writes it on a change.
 			ShownAmount = mLastShownAmount = mLastTargetAmount = mTargetAmount = (int)currency.Amount;
+			CurrencyText.text = ShownAmount.ToString();
 		}
     }
 

@@ -59,8 +59,11 @@ public class UIHUDController : MonoBehaviour
 
 	void OnDestroy()
 	{
-		// Clears Instance unconditionally, including when a duplicate copy is destroyed.
-		Instance = null;
+		// Only the live HUD clears Instance; a duplicate destroying itself in Awake leaves it.
+		if (Instance == this)
+		{
+			Instance = null;
+		}
 	}
 	
 	void Start()

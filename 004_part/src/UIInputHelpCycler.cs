@@ -16,11 +16,16 @@ public class UIInputHelpCycler : MonoBehaviour {
     private void Awake()
     {
         // Destroy only takes effect at the end of the frame, so ShowNextInfo below still runs
-        // once; with a null array that call would throw.
+        // once for a single entry; with a null or empty array it returns first, as that call
+        // would throw.
         if (HelpInfos == null || HelpInfos.Length <= 1)
         {
             // nothing to cycle, so destroy self
             Destroy(this);
+            if (HelpInfos == null || HelpInfos.Length == 0)
+            {
+                return;
+            }
         }
 
         ShowNextInfo();
@@ -96,8 +101,8 @@ public class UIInputHelpCycler : MonoBehaviour {
 
     private void ComputeNextSwitchTime()
     {
-        // Adds to the previous switch time rather than to now, so the first call from zero fires
-        // immediately and a late frame shortens the next interval instead of drifting.
-        mNextSwitchTime += ShowDuration;
+        // Counted from now: from the previous switch time, a cycler enabled or unpinned long after
+        // startup would switch every frame until it caught up.
+        mNextSwitchTime = Time.realtimeSinceStartup + ShowDuration;
     }
 }

@@ -53,6 +53,7 @@ public class UISellUpgradeReticle : MonoBehaviour {
     {
         BaseVisualObject.SetActive(false);
         SellTowerObject.SetActive(false);
+        ConfirmSellTowerObject.SetActive(false);
         UpgradeTowerObject.SetActive(false);
         TowerInfoObject.SetActive(false);
     }

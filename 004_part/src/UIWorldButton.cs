@@ -316,7 +316,7 @@ public class UIWorldButton : MonoBehaviour
         else if (string.Compare(command, "NextMap") == 0)
         {
             // Stops repeated NextMap presses while a transition is pending; the sequences set the
-            // flag back after loading.
+            // flag back after loading, and it is set back at once when there is nothing to go to.
             if (!isEnteringNextMapFinished)
             {
                 return false;
@@ -337,6 +337,11 @@ public class UIWorldButton : MonoBehaviour
                 //we're going to a new reletively full map, so clear out the loaded scene
                 LeftAnchor.StartCoroutine(LeftAnchor.FadeOut(() => StartCoroutine(NextMapSequence(mapProto.UnlockMaps[0], CGame.Instance.CurrentMap.MapMode))));
                 RightAnchor.StartCoroutine(RightAnchor.FadeOut(() => { }));
+            }
+            else
+            {
+                // No sequence runs to set the flag back.
+                isEnteringNextMapFinished = true;
             }
             return true;
         }

@@ -36,7 +36,8 @@ public class WaypointIncomingIndicator : WaypointActiveIndicator
     private void Reset()
     {
         
-        VisualRoot.SetActive(false);
+        // Keeps an activation made before Start shown.
+        VisualRoot.SetActive(mActivated);
     }
 
     public override void SetActivated( bool activated )

@@ -12,24 +12,28 @@ namespace TMPro
         public bool isOverlay;
         public int maxVisibleCharacters = 99999;
 
-        /// <summary>Laid out from the current text: one entry per character, lines split at '\n'
-        /// (a line feed belongs to the line it ends).</summary>
-        public TMP_TextInfo textInfo
+        TMP_TextInfo info = new TMP_TextInfo { characterInfo = new TMP_CharacterInfo[0] };
+
+        /// <summary>The text as last laid out (empty before the first layout).</summary>
+        public TMP_TextInfo textInfo { get { return info; } }
+
+        /// <summary>Lays the current text out now: one entry per character, lines split at '\n'
+        /// (a line feed belongs to the line it ends). The text is also laid out when drawn, after
+        /// LateUpdate.</summary>
+        public void ForceMeshUpdate()
         {
-            get
+            string s = text ?? "";
+            info = new TMP_TextInfo { characterCount = s.Length, characterInfo = new TMP_CharacterInfo[s.Length] };
+            short line = 0;
+            for (int i = 0; i < s.Length; i++)
             {
-                string s = text ?? "";
-                var info = new TMP_TextInfo { characterCount = s.Length, characterInfo = new TMP_CharacterInfo[s.Length] };
-                short line = 0;
-                for (int i = 0; i < s.Length; i++)
-                {
-                    info.characterInfo[i].character = s[i];
-                    info.characterInfo[i].lineNumber = line;
-                    if (s[i] == '\n') line++;
-                }
-                return info;
+                info.characterInfo[i].character = s[i];
+                info.characterInfo[i].lineNumber = line;
+                if (s[i] == '\n') line++;
             }
         }
+
+        void LateUpdate() { ForceMeshUpdate(); }
     }
 
     public class TMP_TextInfo

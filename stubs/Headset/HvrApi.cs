@@ -33,9 +33,12 @@ namespace GALBENIX
         {
             public event EventHandler ControllerStatusEventHandler;
 
+            /// <summary>
+            /// The indices of the connected controllers.
+            /// </summary>
             public Int32[] GetValidIndices()
             {
-                return new Int32[] { 0, 1 };
+                return Array.FindAll(new Int32[] { 0, 1 }, i => Controllers[i].Connected);
             }
 
             public IController GetControllerByIndex(Int32 index)
