@@ -3,7 +3,6 @@ public class SimTime : MonoBehaviour {
   public delegate void SimTimeModifyHandler(ref float timeScale);
 
   static float mLastRealtime = 0;
-  static float mLastFixedRealtime = 0;
 
   /// <summary>
   /// Replaced in Awake with the project's configured fixed step, so fixed updates scale from that
@@ -45,7 +44,6 @@ public class SimTime : MonoBehaviour {
   /// </summary>
   public static void Reset() {
     mLastRealtime = UnityEngine.Time.realtimeSinceStartup;
-    mLastFixedRealtime = UnityEngine.Time.realtimeSinceStartup;
 
     paused = false;
     fastForward = false;
@@ -61,7 +59,6 @@ public class SimTime : MonoBehaviour {
     if (paused) {
       // Sim time scale is forced to zero here regardless of any OnSimTimeModify handlers.
       timeScale = 0;
-      mLastFixedRealtime = UnityEngine.Time.realtimeSinceStartup;
       deltaFixedTime = 0;
     } else {
       float ts = UnityEngine.Time.timeScale;
@@ -83,13 +80,9 @@ public class SimTime : MonoBehaviour {
 
   void FixedUpdate() {
     // Each fixed step stands for mStartingFixedTime of real time (SetTimeScale scales Unity's step
-    // with the time scale); real time measured between fixed updates is all in the first of the
-    // several that Unity runs in one frame, and near zero in the others.
-    float cachedValue = mStartingFixedTime;
-    mLastFixedRealtime = UnityEngine.Time.realtimeSinceStartup;
-
-    // update the fixed delta time from the real time step, scaled by the sim time scale
-    deltaFixedTime = Mathf.Min(cachedValue * SimTime.timeScale, UnityEngine.Time.maximumDeltaTime * SimTime.timeScale);
+    // with the time scale), however many of them Unity runs in one frame; scaled by the sim time
+    // scale.
+    deltaFixedTime = Mathf.Min(mStartingFixedTime * SimTime.timeScale, UnityEngine.Time.maximumDeltaTime * SimTime.timeScale);
   }
 
   public static void Pause() {
