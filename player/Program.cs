@@ -15,7 +15,7 @@ static class Program
     const string Usage = @"usage: dotnet run --project player [-- options] < session.txt
 options:
   --profile DIR      saved profile folder (default: $PLAYER_PROFILE, else ~/.local/share/player-profile)
-  --assets DIR       the StreamingAssets folder to pack (default: 004_part/StreamingAssets of this checkout)
+  --assets DIR       the StreamingAssets folder to pack (default: game/StreamingAssets of this checkout)
   --seed N           random seed (default 1)
   --frame-time S     fixed frame time in seconds (default 1/60)
 commands (one a line; # comments):
@@ -54,7 +54,7 @@ commands (one a line; # comments):
         if (string.IsNullOrEmpty(profile))
             profile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "player-profile");
         assets = assets ?? FindAssets();
-        if (assets == null) { Console.WriteLine("can't find 004_part/StreamingAssets; use --assets DIR"); return 2; }
+        if (assets == null) { Console.WriteLine("can't find game/StreamingAssets; use --assets DIR"); return 2; }
 
         string dir = Path.Combine(Path.GetTempPath(), "player-" + Environment.ProcessId);
         Directory.CreateDirectory(dir);
@@ -89,7 +89,7 @@ commands (one a line; # comments):
         foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
             for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
             {
-                string p = Path.Combine(d.FullName, "004_part", "StreamingAssets");
+                string p = Path.Combine(d.FullName, "game", "StreamingAssets");
                 if (Directory.Exists(p)) return p;
             }
         return null;

@@ -18,7 +18,7 @@ public static class GameData
 
     public static string Source([CallerFilePath] string file = "")
     {
-        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", "004_part", "StreamingAssets"));
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", "game", "StreamingAssets"));
     }
 
     /// <summary>A zip of the streaming assets with entries under assets/, plus any extra entries.</summary>
