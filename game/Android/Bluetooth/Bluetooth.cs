@@ -173,19 +173,19 @@ namespace Android.Bluetooth
             // it. GetService and GetCharacteristic reuse the same array, so it only holds this
             // value until the next such call.
             s_Args1[0].l = AndroidJNI.NewStringUTF(address);
-            IntPtr deviceId = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetRemoteDevice, s_Args1);
+            IntPtr devicePtr = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetRemoteDevice, s_Args1);
             AndroidJNI.DeleteLocalRef(s_Args1[0].l);
 
             // The raw call returns a null pointer when the Java method returned null. In that case
             // no wrapper is built.
-            if (deviceId == NULL_PTR)
+            if (devicePtr == NULL_PTR)
             {
                 device = null;
             }
             else
             {
-                device = new BluetoothDevice(CreateAndroidJavaObject(deviceId));
-                AndroidJNI.DeleteLocalRef(deviceId);
+                device = new BluetoothDevice(CreateAndroidJavaObject(devicePtr));
+                AndroidJNI.DeleteLocalRef(devicePtr);
             }
             return device;
         }
@@ -290,13 +290,13 @@ namespace Android.Bluetooth
 
             // The wrapper is what connectGatt registers, so events flow through
             // SafeBluetoothGattCallback into the proxy methods below.
-            BluetoothGatt device = new BluetoothGatt( (m_SealedPtr.Call<AndroidJavaObject>("connectGatt", context, autoConnect, callback.safeProxy)));
+            BluetoothGatt gatt = new BluetoothGatt( (m_SealedPtr.Call<AndroidJavaObject>("connectGatt", context, autoConnect, callback.safeProxy)));
             // Events hand the game this wrapper rather than the Java gatt argument. One
             // BluetoothGattCallback therefore serves one connection, and reusing it in another
             // ConnectGatt redirects all its events to the newer BluetoothGatt.
-            callback.unityGatt = device;
+            callback.unityGatt = gatt;
 
-            return device;
+            return gatt;
         }
 
 
@@ -471,17 +471,17 @@ namespace Android.Bluetooth
             // The UUID's raw reference is passed directly, so the uuid object must stay alive
             // until the call returns.
             AndroidPtr.s_Args1[0].l = ((AndroidPtr)uuid).m_RawPtr;
-            IntPtr deviceId = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetService, AndroidPtr.s_Args1);
+            IntPtr servicePtr = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetService, AndroidPtr.s_Args1);
 
             // A null pointer means the remote device does not offer this service.
-            if (deviceId == NULL_PTR)
+            if (servicePtr == NULL_PTR)
             {
                 service = null;
             }
             else
             {
-                service = new BluetoothGattService(CreateAndroidJavaObject(deviceId));
-                AndroidJNI.DeleteLocalRef(deviceId);
+                service = new BluetoothGattService(CreateAndroidJavaObject(servicePtr));
+                AndroidJNI.DeleteLocalRef(servicePtr);
             }
             return service;
         }
@@ -692,18 +692,18 @@ namespace Android.Bluetooth
             // This uses the shared argument array the same way as GetService, so it is overwritten
             // by the next such call.
             AndroidPtr.s_Args1[0].l = ((AndroidPtr)uuid).m_RawPtr;
-            IntPtr deviceId = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetCharacteristic, AndroidPtr.s_Args1);
+            IntPtr characteristicPtr = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetCharacteristic, AndroidPtr.s_Args1);
 
             // A null pointer means the service has no characteristic with this UUID, and null is
             // returned.
-            if (deviceId == NULL_PTR)
+            if (characteristicPtr == NULL_PTR)
             {
                 characteristic = null;
             }
             else
             {
-                characteristic = new BluetoothGattCharacteristic(CreateAndroidJavaObject(deviceId));
-                AndroidJNI.DeleteLocalRef(deviceId);
+                characteristic = new BluetoothGattCharacteristic(CreateAndroidJavaObject(characteristicPtr));
+                AndroidJNI.DeleteLocalRef(characteristicPtr);
             }
 
             return characteristic;
