@@ -470,7 +470,7 @@ namespace Android.Bluetooth
 
             // The UUID's raw reference is passed directly, so the uuid object must stay alive
             // until the call returns.
-            AndroidPtr.s_Args1[0].l = ((AndroidPtr)uuid).m_RawPtr;
+            AndroidPtr.s_Args1[0].l = uuid.m_RawPtr;
             IntPtr servicePtr = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetService, AndroidPtr.s_Args1);
 
             // A null pointer means the remote device does not offer this service.
@@ -614,7 +614,7 @@ namespace Android.Bluetooth
         /// <returns>a valid BluetoothGattDescriptor instance</returns>
         public BluetoothGattDescriptor GetDescriptor(UUID uuid)
         {
-            return new BluetoothGattDescriptor(m_SealedPtr.Call<AndroidJavaObject>("getDescriptor", ((AndroidPtr)uuid).m_SealedPtr));
+            return new BluetoothGattDescriptor(m_SealedPtr.Call<AndroidJavaObject>("getDescriptor", uuid.m_SealedPtr));
         }
 
 
@@ -691,7 +691,7 @@ namespace Android.Bluetooth
 
             // This uses the shared argument array the same way as GetService, so it is overwritten
             // by the next such call.
-            AndroidPtr.s_Args1[0].l = ((AndroidPtr)uuid).m_RawPtr;
+            AndroidPtr.s_Args1[0].l = uuid.m_RawPtr;
             IntPtr characteristicPtr = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplGetCharacteristic, AndroidPtr.s_Args1);
 
             // A null pointer means the service has no characteristic with this UUID, and null is
