@@ -131,10 +131,7 @@ namespace Android.Bluetooth
                     {
                         while (ite.Call<bool>("hasNext"))
                         {
-                            AndroidJavaObject bouncer = ite.Call<AndroidJavaObject>("next");
-                            {
-                                deviceList.Add(new BluetoothDevice(bouncer));
-                            }
+                            deviceList.Add(new BluetoothDevice(ite.Call<AndroidJavaObject>("next")));
                         }
                     }
                 }

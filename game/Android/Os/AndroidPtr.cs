@@ -42,12 +42,10 @@ namespace Android.Os
             // later calls.
             if (s_ImplAndroidJavaObject == null)
             {
-                Type type = typeof(AndroidJavaObject);
-                s_ImplAndroidJavaObject = type.GetConstructor((BindingFlags)0xFFFFFF, null, new Type[] { typeof(IntPtr) }, null);
+                s_ImplAndroidJavaObject = typeof(AndroidJavaObject).GetConstructor((BindingFlags)0xFFFFFF, null, new Type[] { typeof(IntPtr) }, null);
             }
 
-            AndroidJavaObject jobj= (AndroidJavaObject)s_ImplAndroidJavaObject.Invoke(new object[] { i_ptr } );
-            return jobj;
+            return (AndroidJavaObject)s_ImplAndroidJavaObject.Invoke(new object[] { i_ptr } );
         }
 
         public  AndroidPtr(AndroidJavaObject javaObj)

@@ -45,13 +45,12 @@ namespace Java.Nio
         {
             // Returns the shared empty array when Java returns null, so callers must not write
             // into the result.
-            byte[] array = EMPTY_BUFFER;
             IntPtr ptr = AndroidJNI.CallObjectMethod(m_RawPtr, s_ImplArray, s_EmptyArgs);
             if (ptr == NULL_PTR)
                 return EMPTY_BUFFER;
             // Copies the Java array into a new managed array; later writes to the buffer are not
             // reflected in it.
-            array = AndroidJNI.FromByteArray(ptr);
+            byte[] array = AndroidJNI.FromByteArray(ptr);
             AndroidJNI.DeleteLocalRef(ptr);
             return array;
         }
