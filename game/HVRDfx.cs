@@ -296,8 +296,7 @@ public class HVRDfx : MonoBehaviour
             // child is a string holding a pre-built JSON array, so ToJson quotes and escapes it.
             // quotedChild puts each array back unquoted and unescaped, and the empty child field
             // that leaves carry is dropped.
-            string json = quotedChild.Replace(JsonUtility.ToJson(demo), unquoteChild).Replace(",\"child\":\"\"","");
-            return json;
+            return quotedChild.Replace(JsonUtility.ToJson(demo), unquoteChild).Replace(",\"child\":\"\"","");
         }
         catch(System.Exception e)
         {
@@ -489,8 +488,7 @@ public class HVRDfx : MonoBehaviour
 
             // Shifts from the pivot to the rect centre in local space. For example, pivot (0,0)
             // with size 100x50 gives an offset of (50,25). A centred pivot (0.5,0.5) gives zero.
-            Vector3 locPosition = go.transform.TransformPoint((0.5f - pivot_x) * width, (0.5f - pivot_y) * height, 0f);
-            newPosition = locPosition;
+            newPosition = go.transform.TransformPoint((0.5f - pivot_x) * width, (0.5f - pivot_y) * height, 0f);
         }catch(System.Exception)
         {
             newPosition = go.transform.position;
@@ -502,20 +500,17 @@ public class HVRDfx : MonoBehaviour
     {
         // F3 means three decimals with no group separators, and the invariant culture keeps the
         // decimal point, so 1.5 becomes "1.500" and 1234.5 becomes "1234.500".
-        string res = string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3})", vec.x, vec.y);
-        return res;
+        return string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3})", vec.x, vec.y);
     }
 
     internal static string vector2String(Vector3 vec)
     {
-        string res = string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3},{2:F3})", vec.x, vec.y, vec.z);
-        return res;
+        return string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3},{2:F3})", vec.x, vec.y, vec.z);
     }
 
     internal static string vector2String(Quaternion qua)
     {
-        string res = string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3},{2:F3},{3:F3})", qua.w, qua.x, qua.y, qua.z);
-        return res;
+        return string.Format(CultureInfo.InvariantCulture, "({0:F3},{1:F3},{2:F3},{3:F3})", qua.w, qua.x, qua.y, qua.z);
     }
 
     internal static Vector2 world2ScreenPos(Vector3 pos)
