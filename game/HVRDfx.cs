@@ -260,20 +260,20 @@ public class HVRDfx : MonoBehaviour
             // appears once even when many transforms share it.
             List<Transform> topTransformList = new List<Transform>();
             Transform[] allTransforms = GameObject.FindObjectsOfType<Transform>();
-            List<Transform> leaveTransformList = new List<Transform>();
+            List<Transform> activeTransformList = new List<Transform>();
             for (int i = 0; i < allTransforms.Length; i++)
             {
-                leaveTransformList.Add(allTransforms[i]);
+                activeTransformList.Add(allTransforms[i]);
 
             }
-            Dictionary<Transform,bool> hashTable = new Dictionary<Transform, bool>();
-            for (int i = 0; i < leaveTransformList.Count; i++)
+            Dictionary<Transform,bool> visited = new Dictionary<Transform, bool>();
+            for (int i = 0; i < activeTransformList.Count; i++)
             {
                 // The walk stops at the first ancestor already visited, so shared branches are
                 // climbed only once. Total work stays linear in the number of transforms.
-                for (Transform element = leaveTransformList[i]; !hashTable.ContainsKey(element); element = element.parent)
+                for (Transform element = activeTransformList[i]; !visited.ContainsKey(element); element = element.parent)
                 {
-                    hashTable.Add(element, true);
+                    visited.Add(element, true);
                     if (element.parent == null)
                     {
                         topTransformList.Add(element);
@@ -281,8 +281,8 @@ public class HVRDfx : MonoBehaviour
                     }
                 }
             }
-            SceneInfo demo = new SceneInfo();
-            demo.GameObjects = new List<ItemInfo>();
+            SceneInfo scene = new SceneInfo();
+            scene.GameObjects = new List<ItemInfo>();
             // Inactive roots come back null from getChild and are left out.
             for (int i = 0; i < topTransformList.Count; i++)
             {
@@ -291,12 +291,12 @@ public class HVRDfx : MonoBehaviour
                 {
                     continue;
                 }
-                demo.GameObjects.Add(result);
+                scene.GameObjects.Add(result);
             }
             // child is a string holding a pre-built JSON array, so ToJson quotes and escapes it.
             // quotedChild puts each array back unquoted and unescaped, and the empty child field
             // that leaves carry is dropped.
-            return quotedChild.Replace(JsonUtility.ToJson(demo), unquoteChild).Replace(",\"child\":\"\"","");
+            return quotedChild.Replace(JsonUtility.ToJson(scene), unquoteChild).Replace(",\"child\":\"\"","");
         }
         catch(System.Exception e)
         {
@@ -364,30 +364,30 @@ public class HVRDfx : MonoBehaviour
     /// Recursive node builder. It returns null for a null or inactive transform, so hidden subtrees
     /// are pruned whole.
     /// </summary>
-    internal static ItemInfo getChild(Transform go)
+    internal static ItemInfo getChild(Transform objTransform)
     {
-        if (go == null)
+        if (objTransform == null)
         {
             return null;
         }
-        if (go.gameObject.activeInHierarchy == false)
+        if (objTransform.gameObject.activeInHierarchy == false)
         {
             return null;
         }
 
         // Every exported object is registered by instance ID with the manager. A returned
         // instanceID can later be turned back into the object.
-        HVRGameObjectManager.getManagerInstance().addGameObject(go.gameObject);
-        ItemInfo item = writeJson(go);
-        if (go.childCount == 0)
+        HVRGameObjectManager.getManagerInstance().addGameObject(objTransform.gameObject);
+        ItemInfo item = writeJson(objTransform);
+        if (objTransform.childCount == 0)
             return item;
 
         // Only active children are collected. child stays null for a leaf.
         List<ItemInfo> list = new List<ItemInfo>();
 
-        for (int i = 0; i < go.childCount; i++)
+        for (int i = 0; i < objTransform.childCount; i++)
         {
-            ItemInfo child = getChild(go.GetChild(i));
+            ItemInfo child = getChild(objTransform.GetChild(i));
             if(child != null)
                 list.Add(child);
         }
@@ -414,20 +414,20 @@ public class HVRDfx : MonoBehaviour
     /// Describes one transform as a flat node. Text adds text, scale and fontSize. Image adds the
     /// texture name.
     /// </summary>
-    internal static ItemInfo writeJson(Transform go)
+    internal static ItemInfo writeJson(Transform objTransform)
     {
-        if (go == null)
+        if (objTransform == null)
             return null;
         ItemInfo item = null;
-        var txt = go.GetComponent<UnityEngine.UI.Text>();
+        var txt = objTransform.GetComponent<UnityEngine.UI.Text>();
         if (txt != null)
         {
             item = new TextItemInfo();            
             ((TextItemInfo)item).text = txt.text;
-            ((TextItemInfo)item).scale = vector2String(go.gameObject.transform.localScale);
+            ((TextItemInfo)item).scale = vector2String(objTransform.gameObject.transform.localScale);
             ((TextItemInfo)item).fontSize = txt.fontSize;
         }
-        var img = go.GetComponent<UnityEngine.UI.Image>();
+        var img = objTransform.GetComponent<UnityEngine.UI.Image>();
         // When both Text and Image are present, the Image node replaces the Text node, and the
         // text fields are lost.
         if (img != null)
@@ -440,27 +440,27 @@ public class HVRDfx : MonoBehaviour
             item = new ItemInfo();
 
         }
-        item.name = go.name;
-        item.instanceID = "" + go.gameObject.GetInstanceID();
-        item.layer = "" + go.gameObject.layer;
+        item.name = objTransform.name;
+        item.instanceID = "" + objTransform.gameObject.GetInstanceID();
+        item.layer = "" + objTransform.gameObject.layer;
         Vector3 pos;
         // Layer 5 is Unity's built-in UI layer. UI nodes report the centre of their rect instead
         // of the pivot position.
-        if (go.gameObject.layer == 5)
+        if (objTransform.gameObject.layer == 5)
         {
-            pos = getUIPositionVector3(go.gameObject);
+            pos = getUIPositionVector3(objTransform.gameObject);
         }
         else
         {
-            pos = go.position;
+            pos = objTransform.position;
         }
         item.position = vector2String(pos);
-        Quaternion qua = go.gameObject.transform.rotation;
+        Quaternion qua = objTransform.gameObject.transform.rotation;
         // Listed as x,y,z,w. vector2String(Quaternion) used for rotation lists w,x,y,z instead.
         item.quaternion = string.Format(CultureInfo.InvariantCulture, "({0},{1},{2},{3})", qua.x, qua.y, qua.z, qua.w);
         item.screenPos = vector2String(world2ScreenPos(pos));
-        item.rotation = vector2String(go.rotation);
-        item.visible = go.gameObject.activeInHierarchy.ToString();
+        item.rotation = vector2String(objTransform.rotation);
+        item.visible = objTransform.gameObject.activeInHierarchy.ToString();
         return item;
 
     }
