@@ -538,21 +538,21 @@ public class CAbility : ISimTargeter {
 
         // Call Target Finders
         mTargets.Clear();
-        bool foundFocusTarget = false;
+        bool foundMatchingFinder = false;
 
         for (int ii = 0; ii < mTargetFinders.Count; ii++)
         {
         
             if (mTargetFinders[ii].Proto.Focus == focus)
             {
-                // Despite its name, this flag is set by any finder whose Focus value matches the
+                // This flag is set by any finder whose Focus value matches the
                 // query, for focus and non-focus queries alike.
-                foundFocusTarget = true;
+                foundMatchingFinder = true;
                 mTargetFinders[ii].AddTargets(ref mTargets);
             }
         }
 
-        if (focus && !foundFocusTarget)
+        if (focus && !foundMatchingFinder)
         {
             // When no focus finder exists, a focus query falls back to the non-focus finders.
             // Their results fill the same shared mTargets list.
