@@ -155,8 +155,8 @@ public class CAbilityMoveIdleHover : CAbility
             rand.Normalize();
 
             // A small pitch of up to 0.3 is added on a unit horizontal heading.
-            Vector3 rand3 = new Vector3(rand.x, Random.Range(-0.3f, 0.3f), rand.y);
-            mTargetRotation = Quaternion.LookRotation(rand3);
+            Vector3 randomDirection = new Vector3(rand.x, Random.Range(-0.3f, 0.3f), rand.y);
+            mTargetRotation = Quaternion.LookRotation(randomDirection);
         }
 
         mRotationRecalcTime = SimTime.time + Random.Range(4.0f, 8.0f);

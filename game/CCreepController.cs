@@ -393,8 +393,8 @@ public class CCreepController : CEntityController {
       // waypoints; two waypoints from an end it is at half strength.
       if (mCurrentWaypoint > 0 && mCurrentWaypoint < mPath.vectorPath.Count - 1) {
         float scalar = 1f;
-        int w = Math.Min(mCurrentWaypoint, mPath.vectorPath.Count - mCurrentWaypoint - 1);
-        scalar = Mathf.Min(1f, w / 4f);
+        int waypointsFromEnd = Math.Min(mCurrentWaypoint, mPath.vectorPath.Count - mCurrentWaypoint - 1);
+        scalar = Mathf.Min(1f, waypointsFromEnd / 4f);
 
         Quaternion rotation
           = Quaternion.LookRotation(mPath.vectorPath[mCurrentWaypoint] - mPath.vectorPath[mCurrentWaypoint - 1]);
