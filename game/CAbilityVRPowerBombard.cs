@@ -185,7 +185,7 @@ public class CAbilityVRPowerBombard : CAbilityVRPower {
         } else {
             abilityProto = CGame.GameDB.GetProto<CAbilityProto>(GetProto().ExplodeAirAbilityName);
         }
-        abilityProto.Create((target as CEntity).AbilityElement);
+        abilityProto.Create(entity.AbilityElement);
 
         mNextTargetTime = SimTime.time + GetProto().ReloadDuration;
         // The reload sound plays only when another shot remains.

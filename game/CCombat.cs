@@ -104,7 +104,7 @@ public class CCombat
 		// A shield takes the whole hit: one point is used whatever the power, and armor and health
 		// see zero. No shield is used when reduction has already brought power to zero.
 		CStatShields shields = targetStats.GetStat<CStatShields>();
-		if (powerToDeal>0 && shields!=null && (CStat)shields>0)
+		if (powerToDeal>0 && shields!=null && shields>0)
 		{
 			// if the target has any shields, consume one and set the powerToDeal to 0.
 			shieldsTaken = 1;
@@ -119,7 +119,7 @@ public class CCombat
 			PenPercent  *= 1f - StatElement.GetStatValue<CStatArmorPiercing>();
 			// Piercing scales armor down before it cuts power. Armor 0.5 with piercing 0.2 gives 1
 			// - 0.8*0.5 = 0.6, so 100 power deals 60.
-			powerToDeal *= 1f - (PenPercent * (CStat)armor);
+			powerToDeal *= 1f - (PenPercent * armor);
 		}
 
 

@@ -316,14 +316,14 @@ public class CCreepController : CEntityController {
     if (hasSpeedModifiers) {
       AdjustSpeedStatForTurn(desiredDir, mCreepSpeedStat);
 
-      float finalSpeedValue = (float) mCreepSpeedStat;
+      float finalSpeedValue = mCreepSpeedStat;
 
       AdjustSpeedForIncline(desiredDir, ref finalSpeedValue);
 
       finalSpeed = finalSpeedValue;
     }
     else {
-      finalSpeed = (float) mCreepSpeedStat;
+      finalSpeed = mCreepSpeedStat;
     }
   }
 
@@ -424,8 +424,7 @@ public class CCreepController : CEntityController {
   /// A zero or negative dot means the waypoint is beside or behind the creep.
   /// </summary>
   private bool FacingWaypoint(Vector3 toWaypoint, bool alreadyNormalized) {
-    bool result = Vector3.Dot(ControlTarget.GetForwardVector(), alreadyNormalized ? toWaypoint : toWaypoint.normalized) >= 0f;
-    return result; 
+    return Vector3.Dot(ControlTarget.GetForwardVector(), alreadyNormalized ? toWaypoint : toWaypoint.normalized) >= 0f;
   }
 
   /// <summary>

@@ -66,7 +66,7 @@ public class CCurrency
             CLog.Error("currencies have mismatched types: {0} and {1}", c1.CurrencyType, c2.CurrencyType);
             return c1;
         }
-        return new CCurrency(c1.CurrencyType, (uint)(c1.Amount + c2.Amount));
+        return new CCurrency(c1.CurrencyType, c1.Amount + c2.Amount);
     }
 
     public static CCurrency operator -(CCurrency c1, CCurrency c2)
@@ -81,6 +81,6 @@ public class CCurrency
             CLog.Error("can't subtract {0} from {1}", c2, c1);
             return c1;
         }
-        return new CCurrency(c1.CurrencyType, (uint)(c1.Amount - c2.Amount));
+        return new CCurrency(c1.CurrencyType, c1.Amount - c2.Amount);
     }
 }
