@@ -316,14 +316,14 @@ public class CCreepController : CEntityController {
     if (hasSpeedModifiers) {
       AdjustSpeedStatForTurn(desiredDir, mCreepSpeedStat);
 
-      float finalSpeedValue = (float) mCreepSpeedStat;
+      float finalSpeedValue = mCreepSpeedStat;
 
       AdjustSpeedForIncline(desiredDir, ref finalSpeedValue);
 
       finalSpeed = finalSpeedValue;
     }
     else {
-      finalSpeed = (float) mCreepSpeedStat;
+      finalSpeed = mCreepSpeedStat;
     }
   }
 
@@ -393,8 +393,8 @@ public class CCreepController : CEntityController {
       // waypoints; two waypoints from an end it is at half strength.
       if (mCurrentWaypoint > 0 && mCurrentWaypoint < mPath.vectorPath.Count - 1) {
         float scalar = 1f;
-        int w = Math.Min(mCurrentWaypoint, mPath.vectorPath.Count - mCurrentWaypoint - 1);
-        scalar = Mathf.Min(1f, w / 4f);
+        int waypointsFromEnd = Math.Min(mCurrentWaypoint, mPath.vectorPath.Count - mCurrentWaypoint - 1);
+        scalar = Mathf.Min(1f, waypointsFromEnd / 4f);
 
         Quaternion rotation
           = Quaternion.LookRotation(mPath.vectorPath[mCurrentWaypoint] - mPath.vectorPath[mCurrentWaypoint - 1]);
@@ -424,8 +424,7 @@ public class CCreepController : CEntityController {
   /// A zero or negative dot means the waypoint is beside or behind the creep.
   /// </summary>
   private bool FacingWaypoint(Vector3 toWaypoint, bool alreadyNormalized) {
-    bool result = Vector3.Dot(ControlTarget.GetForwardVector(), alreadyNormalized ? toWaypoint : toWaypoint.normalized) >= 0f;
-    return result; 
+    return Vector3.Dot(ControlTarget.GetForwardVector(), alreadyNormalized ? toWaypoint : toWaypoint.normalized) >= 0f;
   }
 
   /// <summary>
