@@ -132,7 +132,7 @@ public class CEntity : ISimTargeter, ISimTargetable, ICombatParticipant, ICondit
 	{
     EntityDamagedHandler = delegate { };
     DiedHandler = delegate { };
-    EntityStunStatusHandler = delegate(ref bool a) { return; };
+    EntityStunStatusHandler = delegate(ref bool stunned) { return; };
 
     if (StatElement != null)
     {
@@ -312,14 +312,12 @@ public class CEntity : ISimTargeter, ISimTargetable, ICombatParticipant, ICondit
       return;
     }
 
-    var result = lootTableProto.RewardTable.Result;
-
-    foreach (var obj in result)
+    foreach (var rdsObject in lootTableProto.RewardTable.Result)
     {
-      if (obj is CRDSReward)
+      if (rdsObject is CRDSReward)
       {
-        (obj as CRDSReward).RewardProto.Apply(CGame.Instance.Player);
-        CRewardCurrencyProto currencyProto = (obj as CRDSReward).RewardProto as CRewardCurrencyProto;
+        (rdsObject as CRDSReward).RewardProto.Apply(CGame.Instance.Player);
+        CRewardCurrencyProto currencyProto = (rdsObject as CRDSReward).RewardProto as CRewardCurrencyProto;
 
         if (currencyProto != null)
         {
@@ -895,9 +893,7 @@ public class CEntity : ISimTargeter, ISimTargetable, ICombatParticipant, ICondit
       return false;
     }
 
-    bool leveledUp = ProgressionElement.LevelUp();
-    
-    return leveledUp;
+    return ProgressionElement.LevelUp();
   }
 
   public virtual bool CanThrow()
@@ -1003,11 +999,11 @@ public class CEntity : ISimTargeter, ISimTargetable, ICombatParticipant, ICondit
 
   public delegate void OnDiedDelegate(CEntity entity);
 
-  public OnDiedDelegate DiedHandler = delegate (CEntity a) { };
+  public OnDiedDelegate DiedHandler = delegate (CEntity entity) { };
 
   public delegate void OnEntityStunStatusDelegate(ref bool stunned);
 
-  public OnEntityStunStatusDelegate EntityStunStatusHandler = delegate(ref bool a) { return; };
+  public OnEntityStunStatusDelegate EntityStunStatusHandler = delegate(ref bool stunned) { return; };
 
   public ISimTargetable GetOwner()
   {
