@@ -82,7 +82,7 @@ public class CGameDB
     /// </summary>
     public void WriteSample<T>(T sample, string filename)
     {
-        XmlSerializer mSerializer = GetOrCreateSerializer(typeof(T));
+        XmlSerializer serializer = GetOrCreateSerializer(typeof(T));
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.OmitXmlDeclaration = true;
         settings.CloseOutput = true;
@@ -99,7 +99,7 @@ public class CGameDB
         var writer = System.Xml.XmlWriter.Create(new StreamWriter(folder), settings);
         XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
         ns.Add("EG", "http://www.w3.org/2001/XMLSchema-instance");
-        mSerializer.Serialize(writer, sample, ns);
+        serializer.Serialize(writer, sample, ns);
         writer.Close();
     }
 
@@ -195,12 +195,12 @@ public class CGameDB
             // "/AbilitiesOld".
             if (e.FileName.StartsWith("assets/Proto" + folder + "/"))
             {
-                string p = e.FileName.Remove(0, "assets/Proto".Length);
-                string q = p;
+                string relativePath = e.FileName.Remove(0, "assets/Proto".Length);
+                string relativeFilePath = relativePath;
 
-                string[] split = p.Split(new char[] { '\\', '/' });
+                string[] split = relativePath.Split(new char[] { '\\', '/' });
                 // This strips the last path segment, but the result is never used afterwards.
-                p = p.Remove(p.Length - split[split.Length - 1].Length - 1);
+                relativePath = relativePath.Remove(relativePath.Length - split[split.Length - 1].Length - 1);
 
                 // With no extra types given, each file is read as T. Otherwise it is read once for
                 // each listed type that is T or derives from T.
@@ -208,12 +208,12 @@ public class CGameDB
                 {
                     for (int i = 0; i < types.Length; i++)
                     {
-                        LoadProtoFileAndroid(dataPath + q, ref protos, types[i]);
+                        LoadProtoFileAndroid(dataPath + relativeFilePath, ref protos, types[i]);
                     }
                 }
                 else
                 {
-                    LoadProtoFileAndroid(dataPath + q, ref protos, typeof(T));
+                    LoadProtoFileAndroid(dataPath + relativeFilePath, ref protos, typeof(T));
                 }
             }
         }
@@ -230,13 +230,13 @@ public class CGameDB
         if (type != typeof(T) && !type.IsSubclassOf(typeof(T)))
             return;
 
-        MemoryStream s = new MemoryStream(File.ReadAllBytes(path));
-        XmlSerializer mSerializer = GetOrCreateSerializer(type);
+        MemoryStream stream = new MemoryStream(File.ReadAllBytes(path));
+        XmlSerializer serializer = GetOrCreateSerializer(type);
         
         T data = null;
         try
         {
-            data = (T)mSerializer.Deserialize(s);
+            data = (T)serializer.Deserialize(stream);
         }
         catch (Exception e)
         {
@@ -275,10 +275,10 @@ public class CGameDB
             //첫 문자를 건너뛴다.
             reader.Read();
 
-            XmlSerializer mSerializer = GetOrCreateSerializer(type);
+            XmlSerializer serializer = GetOrCreateSerializer(type);
 
             // A parse error here is not caught. It ends the whole load and reaches Init's caller.
-            T data = (T)mSerializer.Deserialize(reader);
+            T data = (T)serializer.Deserialize(reader);
 
             LoadFileInternal(string.Empty, fullyQualifiedJarFilePath, ref protos, ref data);
 
@@ -327,14 +327,14 @@ public class CGameDB
     {
         if (string.IsNullOrEmpty(protoName))
             return null;
-        Dictionary<string, T> mgr = GetProtos<T>();
-        if (mgr == null)
+        Dictionary<string, T> protos = GetProtos<T>();
+        if (protos == null)
         {
             CLog.Warn("couldn't find any protos of type {0}", typeof(T));
             return null;
         }
         T ret;
-        if (!mgr.TryGetValue(protoName, out ret))
+        if (!protos.TryGetValue(protoName, out ret))
         {
             CLog.Warn("couldn't find a proto of type {0} for protoName {1}", typeof(T), protoName);
             return null;
