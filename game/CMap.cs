@@ -154,14 +154,14 @@ public class CMap : IConditionQuery
         TEMPUpdateHazards();
 
         // An empty win list counts as satisfied, while an empty loss list never triggers.
-        bool anyWinConditionsSatisfied = SatisfiesAllConditions(Proto.WinConditions);
+        bool allWinConditionsSatisfied = SatisfiesAllConditions(Proto.WinConditions);
         bool anyLossConditionsSatisfied = SatisfiesAnyCondition(Proto.LossConditions);
 
         if (anyLossConditionsSatisfied)
         {
             SetState(eMapState.Lost);
         }
-        else if (anyWinConditionsSatisfied)
+        else if (allWinConditionsSatisfied)
         {
             SetState(eMapState.Won);
         }
@@ -200,8 +200,8 @@ public class CMap : IConditionQuery
         // of the missing hazards per frame. The rest are added over later frames.
         for (int i = 0; i < Proto.NumHazards - mSpawnedHazards.Count; ++i)
         {
-            CEntity ambientEntity = CGame.Instance.SpawnEntity(Proto.HazardProto, Vector3.zero, Quaternion.identity, null);
-            mSpawnedHazards.Add(ambientEntity);
+            CEntity hazard = CGame.Instance.SpawnEntity(Proto.HazardProto, Vector3.zero, Quaternion.identity, null);
+            mSpawnedHazards.Add(hazard);
 
             mNextHazardDestination = GetRandomHazardDestination();
         }
@@ -437,9 +437,9 @@ public class CMap : IConditionQuery
             // offsets are consumed in the same order as the spawn queue.
             if (rdsEntity.ProtoName.CompareTo("VehicleAerialStandard") == 0)
             {
-                Vector2 pos = UnityEngine.Random.insideUnitCircle.normalized;
-                Vector3 pos2 = new Vector3(pos.x, pos.y, 0);
-                mFormationOffsets.Add(pos2 * 0.7f);
+                Vector2 circlePos = UnityEngine.Random.insideUnitCircle.normalized;
+                Vector3 offsetDirection = new Vector3(circlePos.x, circlePos.y, 0);
+                mFormationOffsets.Add(offsetDirection * 0.7f);
             }
         }
 
