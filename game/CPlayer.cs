@@ -207,8 +207,8 @@ public class CPlayer : CEntity, ICurrencyOwner, ISaveable
         {
             return false;
         }
-        CCurrency currencyProto = GetCurrency(currency.CurrencyType);
-        return currencyProto != null && currencyProto.Amount >= currency.Amount;
+        CCurrency playerCurrency = GetCurrency(currency.CurrencyType);
+        return playerCurrency != null && playerCurrency.Amount >= currency.Amount;
     }
 
     public bool CanAfford(CCostCurrencyProto cost)
@@ -259,18 +259,18 @@ public class CPlayer : CEntity, ICurrencyOwner, ISaveable
             return false;
         }
 
-        CCurrency currencyProto = GetCurrency(currency.CurrencyType);
-        if (currencyProto == null)
+        CCurrency playerCurrency = GetCurrency(currency.CurrencyType);
+        if (playerCurrency == null)
         {
             return false;
         }
 
-        if (currencyProto.Amount < currency.Amount)
+        if (playerCurrency.Amount < currency.Amount)
         {
             return false;
         }
 
-        return currencyProto.Adjust((int)-currency.Amount);
+        return playerCurrency.Adjust((int)-currency.Amount);
     }
 
     public bool AddCost(CCostCurrencyProto cost)
@@ -293,8 +293,8 @@ public class CPlayer : CEntity, ICurrencyOwner, ISaveable
             return false;
         }
 
-        CCurrency currencyProto = GetCurrency(currency.CurrencyType);
-        if (currencyProto == null)
+        CCurrency playerCurrency = GetCurrency(currency.CurrencyType);
+        if (playerCurrency == null)
         {
             // The incoming currency is copied, so the player's balance never shares an instance
             // with a proto.
@@ -302,7 +302,7 @@ public class CPlayer : CEntity, ICurrencyOwner, ISaveable
         }
         else
         {
-            currencyProto.Adjust((int)currency.Amount);
+            playerCurrency.Adjust((int)currency.Amount);
         }
         return true;
     }
