@@ -59,7 +59,7 @@ public class CPlayerController : CEntityController {
     if (!mPlayerControlTarget.UsingVRPower && Physics.Raycast(mCachedRay, out hit, GetPlayerRaycastLength())) {
       mWorldCursorObject.SetActive(true);
       mWorldCursorObject.transform.position = hit.point;
-      mWorldCursorEnergyFullParticleSystem.enableEmission = ((ControlTarget as CPlayer).StatElement.GetStat<CStatEnergy>().GetFraction() >= 1f);
+      mWorldCursorEnergyFullParticleSystem.enableEmission = (ControlTarget.StatElement.GetStat<CStatEnergy>().GetFraction() >= 1f);
     }
     else {
       mWorldCursorObject.SetActive(false);
@@ -111,7 +111,7 @@ public class CPlayerController : CEntityController {
     if (!SimTime.paused) {
       // The VR power fires on release, and only with full energy while unpaused.
       if (Input.GetKeyUp(KeyCode.Joystick1Button0) || inputDevice.Action3.WasReleased) {
-        if ((ControlTarget as CPlayer).StatElement.GetStatFraction<CStatEnergy>() >= 1f) {
+        if (ControlTarget.StatElement.GetStatFraction<CStatEnergy>() >= 1f) {
           (ControlTarget as CPlayer).ActivateVRPower();
         }
       }
