@@ -16,14 +16,14 @@ public static class CUtility
     /// </summary>
     public static Vector3 CalculateParabolicLaunchVelocity(Vector3 launchPos, Vector3 targetPos, Vector3 launchDir)
     {
-        var toTargetNormed = targetPos - launchPos;
-        var toTargetXyNormed = toTargetNormed;
-        toTargetXyNormed.y = 0;
+        var toTarget = targetPos - launchPos;
+        var toTargetXz = toTarget;
+        toTargetXz.y = 0;
         //the angle between the ground plane and the launch direction
-        var theta = Vector3.Angle(launchDir, toTargetXyNormed.normalized);
+        var theta = Vector3.Angle(launchDir, toTargetXz.normalized);
         //http://gamedev.stackexchange.com/questions/24941/how-to-calculate-potential-projectile-launch-velocity
         //https://en.wikipedia.org/wiki/Trajectory_of_a_projectile#Angle_required_to_hit_coordinate_.28x.2Cy.29
-        var vSquared = 0.5f * -Physics.gravity.y * toTargetXyNormed.sqrMagnitude / ((toTargetXyNormed.magnitude * Mathf.Tan(theta * Mathf.Deg2Rad)) + launchPos.y - targetPos.y);
+        var vSquared = 0.5f * -Physics.gravity.y * toTargetXz.sqrMagnitude / ((toTargetXz.magnitude * Mathf.Tan(theta * Mathf.Deg2Rad)) + launchPos.y - targetPos.y);
         var v = Mathf.Sqrt(vSquared) / Mathf.Cos(theta * Mathf.Deg2Rad);
         return launchDir * v;
     }
