@@ -345,8 +345,7 @@ public class CProgressionElement : CElement
         // 2,800,000. A late finish adds nothing because of Mathf.Max. Progress dominates unless
         // more than 100 s is saved. With no waves the division by zero yields NaN or infinity
         // before the int cast.
-        int score = (int)((roundNum + (float)waveNum / (float)waveCount) * 1000000 + Mathf.Max(0f, parTime - map.ElapsedTime) * 10000);
-        return score;
+        return (int)((roundNum + (float)waveNum / (float)waveCount) * 1000000 + Mathf.Max(0f, parTime - map.ElapsedTime) * 10000);
     }
 
     public bool IsMapUnlocked(string mapName)
