@@ -125,7 +125,7 @@ public class UIHUDController : MonoBehaviour
 		var numButtons = towerProtos.Count;
 		for (int i = 0; i < numButtons; i++) 
 		{
-			var obj = GameObject.Instantiate(TowerButtonPrefab) as GameObject;
+			var obj = GameObject.Instantiate(TowerButtonPrefab);
 			obj.transform.parent = TowerButtonCenterAnchor;
 			// Centres the row on the anchor. Example: 3 buttons at spacing 5 sit at x = -5, 0, 5;
 			// 4 buttons at -7.5, -2.5, 2.5, 7.5.

@@ -44,7 +44,7 @@ public class UIProtoTowerDetails : UIProtoDetails
             // The name and description colours are set here but never restored in the seen branch,
             // so a reused card keeps the unknown styling.
             DisplayNameText.color = (Color.red * 0.9f).WithAlpha(1f);
-            DisplayNameText.outlineColor = (Color32)(Color.red * 0.5f).WithAlpha(1f);
+            DisplayNameText.outlineColor = (Color.red * 0.5f).WithAlpha(1f);
             string undiscoveredText = I2.Loc.LocalizationManager.CurrentLanguageCode == "en" ?  "Not yet unlocked" : " 未解锁";
             CUtility.TMProSetTextSafe(DescriptionText, undiscoveredText);
             DescriptionText.faceColor = Color.gray;

@@ -31,7 +31,7 @@ public class UIProtoVehicleDetails : UIProtoDetails
             // DescriptionText must be assigned.
             DisplayNameText.text = I2.Loc.LocalizationManager.CurrentLanguageCode == "en" ? "Unknown" : " 未知";
             DisplayNameText.color = (Color.red * 0.9f).WithAlpha(1f);
-            DisplayNameText.outlineColor = (Color32)(Color.red * 0.5f).WithAlpha(1f);
+            DisplayNameText.outlineColor = (Color.red * 0.5f).WithAlpha(1f);
             DescriptionText.text = "???";
             DescriptionText.faceColor = Color.gray;
 

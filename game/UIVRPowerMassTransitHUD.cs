@@ -25,7 +25,7 @@ public class UIVRPowerMassTransitHUD : MonoBehaviour
         Instance = this;
 
         // Mask holds only the "Default" layer, so the ground raycast ignores every other layer.
-        mGroundLayerMask = (LayerMask)(1 << LayerMask.NameToLayer("Default"));
+        mGroundLayerMask = 1 << LayerMask.NameToLayer("Default");
 
         // Starts hidden immediately, without the coroutine, so the reticle is off from the first
         // frame.

@@ -78,7 +78,7 @@ public class UIWorldButton : MonoBehaviour
         {
             // Reads from the shared material. The derived colours get alpha 1; with multiplier 2,
             // a default tint of (0.3,0.2,0.1) gives a hover tint of (0.6,0.4,0.2).
-            mDefaultColor = (Color)FaceRenderers[0].sharedMaterial.GetVector(mColorPropertyID);
+            mDefaultColor = FaceRenderers[0].sharedMaterial.GetVector(mColorPropertyID);
             mHoveredColor = mDefaultColor * GetHoveredColorMultiplier();
             mHoveredColor = mHoveredColor.WithAlpha(1.0f);
             mPressedColor = mDefaultColor * GetPressedColorMultiplier();
@@ -120,7 +120,7 @@ public class UIWorldButton : MonoBehaviour
             return null;
         }
 
-        GameObject newButtonObj = (GameObject)GameObject.Instantiate(sourceRenderer.gameObject);
+        GameObject newButtonObj = GameObject.Instantiate(sourceRenderer.gameObject);
         newButtonObj.name = sourceRenderer.gameObject.name + " " + newColor.ToString();
         // Copies parent and local transform so the clone sits exactly over the source face.
         newButtonObj.transform.parent = sourceRenderer.transform.parent;
