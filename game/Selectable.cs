@@ -48,9 +48,9 @@ public class Selectable : MonoBehaviour
     /// The no-op default delegates mean calling a handler never hits null, even when nobody has
     /// subscribed. OnActivate returns the result of the last subscriber in the invocation list.
     /// </summary>
-    public OnSelectableActivated SelectableActivatedHandler = (Selectable a, string b) => { return false; };
-    public OnSelectableClicked SelectableClickedHandler = (Selectable a, bool b) => { };
-    public OnSelectableHovered SelectableHoveredHandler = (Selectable a, bool b) => { };
+    public OnSelectableActivated SelectableActivatedHandler = (Selectable selectable, string command) => { return false; };
+    public OnSelectableClicked SelectableClickedHandler = (Selectable selectable, bool down) => { };
+    public OnSelectableHovered SelectableHoveredHandler = (Selectable selectable, bool hovered) => { };
 
     protected GameObject mReticleObject;
     GameObject mUntargetedReticleObject;

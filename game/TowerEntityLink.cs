@@ -82,17 +82,17 @@ public class TowerEntityLink : EntityLink
             // does not compound the scales.
             HOTween.Kill(RootVisual);
             RootVisual.localScale = Vector3.one;
-            Sequence spawnSequence = new Sequence();
+            Sequence upgradeSequence = new Sequence();
 
-            spawnSequence.Append(HOTween.To(RootVisual.transform, .05f, new TweenParms()
+            upgradeSequence.Append(HOTween.To(RootVisual.transform, .05f, new TweenParms()
                 .Prop("localScale", new Vector3(1.1f,1.3f,1.1f))
                 .Ease(EaseType.EaseOutQuad)));
 
-            spawnSequence.Append(HOTween.To(RootVisual.transform, .15f, new TweenParms()
+            upgradeSequence.Append(HOTween.To(RootVisual.transform, .15f, new TweenParms()
                 .Prop("localScale", Vector3.one)
                 .Ease(EaseType.EaseInOutQuad)));
 
-            spawnSequence.Play();
+            upgradeSequence.Play();
         }
         
     }

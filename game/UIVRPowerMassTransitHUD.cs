@@ -94,8 +94,8 @@ public class UIVRPowerMassTransitHUD : MonoBehaviour
         {
             // Flattening forward onto the XZ plane keeps the reticle level; a straight-down
             // forward gives a zero vector here.
-            Vector3 raisedHeadingUneven = Vector3.Scale(transform.forward, new Vector3(1, 0, 1));
-            RotationRoot.rotation = Quaternion.LookRotation(raisedHeadingUneven);
+            Vector3 flatHeading = Vector3.Scale(transform.forward, new Vector3(1, 0, 1));
+            RotationRoot.rotation = Quaternion.LookRotation(flatHeading);
             RotationRoot.position = new Vector3(transform.position.x, RotationRoot.position.y, transform.position.z);
 
             RaycastHit hitInfo;
