@@ -235,7 +235,7 @@ namespace Android
 				/// Created when the type is first touched. This registers the receiver then, so an
 				/// activity must already exist.
 				/// </summary>
-				public static UsbManager main = new UsbManager( App.Activity.currentActivity.m_SealedPtr.Call<AndroidJavaObject>("getSystemService", "usb" ) );
+				public static UsbManager main = new UsbManager( App.Activity.currentActivity.m_SealedPtr.Call<AndroidJavaObject>("getSystemService", Content.Context.USB_SERVICE ) );
 
 				// manager stuff
 				protected const string ACTION_USB_PERMISSION = "com.android.example.USB_PERMISSION";
